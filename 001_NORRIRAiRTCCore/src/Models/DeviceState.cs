@@ -1,0 +1,9 @@
+using NORRIRA.iRTC.Core.Enum;
+
+namespace NORRIRA.iRTC.Core.Models
+{
+    public class DeviceState : Device
+    {
+        public CallState State { get; set; }
+    }
+}

@@ -1,0 +1,23 @@
+using System.Runtime.Serialization;
+using FM;
+using NORRIRA.iRTC.Core.Enum;
+
+namespace NORRIRA.iRTC.Core.Models.Payloads
+{
+    [DataContract]
+    public class DeclineCallArgs
+    {
+        [DataMember]
+        public string CallId { get; set; }
+        [DataMember]
+        public string DeviceId { get; set; }
+        [DataMember]
+        public Channel FromChannel { get; set;}
+        [DataMember]
+        public Channel ToChannel { get; set; }
+        [DataMember]
+        public string Reason { get; set; }
+        public SingleAction<SignalEvent> OnSuccess { get; set; }
+        public SingleAction<SignalEvent> OnFailure { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace NORRIRA.iRTC.Core.Models
+{
+    internal class ProximityNotification
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace NORRIRA.iRTC.Core.Models
+{
+    public class SyncResponse 
+    {
+        public string FirstResponse { get; set; }
+    }
+}

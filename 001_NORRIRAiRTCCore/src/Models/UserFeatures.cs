@@ -1,0 +1,7 @@
+namespace NORRIRA.iRTC.Core.Models
+{
+    public class UserFeatures
+    {
+        public bool SupportsVideo { get; set; }
+    }
+}

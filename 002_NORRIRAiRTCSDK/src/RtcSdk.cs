@@ -7,7 +7,6 @@ using NORRIRA.iRTC.Core.Exceptions;
 using NORRIRA.iRTC.Core.Interfaces;
 using NORRIRA.iRTC.Core.Models;
 using NORRIRA.iRTC.Core.Models.Payloads;
-using NORRIRA.iRTC.Core.Models.Settings;
 using NORRIRA.iRTC.Core.Utilities;
 using Newtonsoft.Json;
 using Utilities = NORRIRA.iRTC.Core.Utilities.Utilities;
@@ -125,7 +124,7 @@ namespace NORRIRA.iRTC.SDK
                         // Server-pushed ForceDisconnect signals come through OnNotify rather than
                         // a channel subscription. The client is disconnected before the event
                         // fires, so OnForcedUnsubscribe handlers already see IsConnected as false.
-                        if (signal?.SignalType == SignalType.ForceDisconnect)
+                        if (signal?.SignalType == SignalType.ForcedUnsubscribe)
                         {
                             this.Disconnect();
                             InvokeEventForSignalType(signal, OnForcedUnsubscribe);
@@ -258,28 +257,28 @@ namespace NORRIRA.iRTC.SDK
                 {
                     case SignalType.Unknown:
                         throw new Exception("Unknown signal type received");
-                    case SignalType.IncomingCall:
+                    case SignalType.PlaceCall:
                         InvokeEventForSignalType(signal, OnIncomingCall);
                         break;
-                    case SignalType.IncomingMessage:
+                    case SignalType.Message:
                         InvokeEventForSignalType(signal, OnIncomingMessage);
                         break;
-                    case SignalType.CallAccepted:
+                    case SignalType.AcceptCall:
                         InvokeEventForSignalType(signal, OnCallAccepted);
                         break;
-                    case SignalType.CallDeclined:
+                    case SignalType.DeclineCall:
                         InvokeEventForSignalType(signal, OnCallDeclined);
                         break;
-                    case SignalType.CallEnded:
+                    case SignalType.EndCall:
                         InvokeEventForSignalType(signal, OnCallEnded);
                         break;
                     case SignalType.DeadCall:
                         InvokeEventForSignalType(signal, OnDeadCall);
                         break;
-                    case SignalType.CallTimedOut:
+                    case SignalType.TimedOut:
                         InvokeEventForSignalType(signal, OnCallTimedOut);
                         break;
-                    case SignalType.AllDevicesTimedOutForCall:
+                    case SignalType.AllDevicesTimedOut:
                         InvokeEventForSignalType(signal, OnAllDevicesTimedOutForCall);
                         break;
                     case SignalType.CallAlreadyAnswered:
@@ -288,7 +287,7 @@ namespace NORRIRA.iRTC.SDK
                     case SignalType.TimerNotification:
                         InvokeEventForSignalType(signal, OnTimerNotification);
                         break;
-                    case SignalType.RecipientBusy:
+                    case SignalType.RecipientChannelBusy:
                         InvokeEventForSignalType(signal, OnRecipientChannelBusy);
                         break;
                     case SignalType.ProximityNotification:
@@ -297,43 +296,43 @@ namespace NORRIRA.iRTC.SDK
                     case SignalType.OpenDoorNotification:
                         InvokeEventForSignalType(signal, OnOpenDoorNotification);
                         break;
-                    case SignalType.DoorStatusNotification:
+                    case SignalType.DoorStatus:
                         InvokeEventForSignalType(signal, OnDoorStatus);
                         break;
                     case SignalType.DoorStatusRequest:
                         InvokeEventForSignalType(signal, OnDoorStatusRequest);
                         break;
-                    case SignalType.VideoMuteNotification:
+                    case SignalType.VideoMute:
                         InvokeEventForSignalType(signal, OnVideoMute);
                         break;
-                    case SignalType.CallAcceptRequestGranted:
+                    case SignalType.AcceptCallRequestGranted:
                         InvokeEventForSignalType(signal, OnCallAcceptRequestGrantedSignal);
                         break;
-                    case SignalType.CallAcceptRequestDenied:
+                    case SignalType.AcceptCallRequestDenied:
                         InvokeEventForSignalType(signal, OnCallAcceptRequestDeniedSignal);
                         break;
                     case SignalType.KioskRefreshData:
                         InvokeEventForSignalType(signal, OnRefreshData);
                         break;
-                    case SignalType.RequestUpdateSignallingError:
+                    case SignalType.SignallingError:
                         InvokeEventForSignalType(signal, OnRequestUpdateSignallingError);
                         break;
-                    case SignalType.IAmRinging:
+                    case SignalType.DeviceRinging:
                         InvokeEventForSignalType(signal, OnDeviceRinging);
                         break;
-                    case SignalType.SignallingStatusNotification:
+                    case SignalType.SignallingStatus:
                         InvokeEventForSignalType(signal, OnSignallingStatus);
                         break;
-                    case SignalType.ApplicationStatusNotification:
+                    case SignalType.ApplicationStatus:
                         InvokeEventForSignalType(signal, OnApplicationStatus);
                         break;
                     // A ForceDisconnect arriving on a subscribed channel is handled the same way
                     // as one arriving through OnNotify: disconnect first, then raise the event.
-                    case SignalType.ForceDisconnect:
+                    case SignalType.ForcedUnsubscribe:
                         Disconnect();
                         InvokeEventForSignalType(signal, OnForcedUnsubscribe);
                         break;
-                    case SignalType.CallMeRequest:
+                    case SignalType.CallMe:
                         InvokeEventForSignalType(signal, OnRequestToCallMobile);
                         break;
                     case SignalType.KioskBusy:
@@ -655,7 +654,7 @@ namespace NORRIRA.iRTC.SDK
                     FromClientId = _websyncClient.ClientId.ToString(),
                     FromChannel = fromChannel,
                     ToChannel = toChannel,
-                    SignalType = SignalType.IncomingCall,
+                    SignalType = SignalType.PlaceCall,
                     ConferenceChannel = conferenceChannel,
                     Description = "Placing a call From: " + fromChannel.ChannelPath() + " To: " + toChannel.ChannelPath() + ", Call Id: " + callId,
                     MetaData = JsonConvert.SerializeObject(callObj)
@@ -724,7 +723,7 @@ namespace NORRIRA.iRTC.SDK
                     ToChannel = toChannel,
                     FromClientId = _websyncClient.ClientId.ToString(),
                     ApartmentChannel = acceptCallArgs.ApartmentChannel,
-                    SignalType = SignalType.CallAccepted,
+                    SignalType = SignalType.AcceptCall,
                     ConferenceChannel = acceptCallArgs.ConferenceChannel,
                     Description = fromChannel.ChannelPath() + " Accepting a call From: " + toChannel.ChannelPath() + ",  Call Id: " + callId,
                     MetaData = acceptCallArgs.DeviceId
@@ -782,7 +781,7 @@ namespace NORRIRA.iRTC.SDK
                     CallId = callId,
                     FromChannel = fromChannel,
                     ToChannel = toChannel,
-                    SignalType = SignalType.CallDeclined,
+                    SignalType = SignalType.DeclineCall,
                     ConferenceChannel = null,
                     Description = fromChannel.ChannelPath() + " Declining Call From: " + toChannel.ChannelPath() + ", Call Id: " + callId,
                     MetaData = deviceId
@@ -848,7 +847,7 @@ namespace NORRIRA.iRTC.SDK
                     CallId = callId,
                     FromChannel = fromChannel,
                     ToChannel = toChannel,
-                    SignalType = SignalType.CallEnded,
+                    SignalType = SignalType.EndCall,
                     ConferenceChannel = conferenceChannel,
                     Description =
                         fromChannel?.ChannelPath() + " Ending Call From: " + toChannel?.ChannelPath() + ", Call Id: " +
@@ -1193,7 +1192,7 @@ namespace NORRIRA.iRTC.SDK
                     CallId = null,
                     FromChannel = fromChannel,
                     ToChannel = toChannel,
-                    SignalType = SignalType.DoorStatusNotification,
+                    SignalType = SignalType.DoorStatus,
                     Description = "Door Status notification from: " + fromChannel.ChannelPath() + " to: " + toChannel.ChannelPath(),
                     MetaData = JsonConvert.SerializeObject(doorStatusArgs.Status)
                 };
@@ -1253,7 +1252,7 @@ namespace NORRIRA.iRTC.SDK
                     CallId = null,
                     FromChannel = fromChannel,
                     ToChannel = toChannel,
-                    SignalType = SignalType.VideoMuteNotification,
+                    SignalType = SignalType.VideoMute,
                     Description = "Sending Video Mute Notification from: " + fromChannel.ChannelPath() + " To From: " + toChannel.ChannelPath(),
                     MetaData = JsonConvert.SerializeObject(videoMuteArgs.SendVideo)
                 };
@@ -1429,7 +1428,7 @@ namespace NORRIRA.iRTC.SDK
                 {
                     FromChannel = deviceChannel,
                     ToChannel = kioskChannel,
-                    SignalType = SignalType.CallMeRequest,
+                    SignalType = SignalType.CallMe,
                     Description = "Sending CallMe Notification from: " + deviceChannel.ChannelPath() + " To: " + kioskChannel.ChannelPath(),
                     MetaData = JsonConvert.SerializeObject(callMeArgs)
                 };
@@ -1484,7 +1483,7 @@ namespace NORRIRA.iRTC.SDK
                     CallId = deviceRingingArgs.CallId,
                     FromChannel = deviceChannel,
                     ToChannel = kioskChannel,
-                    SignalType = SignalType.IAmRinging,
+                    SignalType = SignalType.DeviceRinging,
                     Description = "Sending Device Ringing Notification from: " + deviceChannel.ChannelPath() + " To: " + kioskChannel.ChannelPath() + ", Call Id: " + deviceRingingArgs.CallId,
                     MetaData = deviceRingingArgs.CallId
                 };
@@ -1539,7 +1538,7 @@ namespace NORRIRA.iRTC.SDK
                 {
                     FromChannel = fromChannel,
                     ToChannel = null,
-                    SignalType = SignalType.ApplicationStatusNotification,
+                    SignalType = SignalType.ApplicationStatus,
                     Description = "Application Status Requested from: " + fromChannel.ChannelPath(),
                     MetaData = applicationId
                 };
@@ -1592,7 +1591,7 @@ namespace NORRIRA.iRTC.SDK
                 {
                     FromChannel = fromChannel,
                     ToChannel = null,
-                    SignalType = SignalType.SignallingStatusNotification,
+                    SignalType = SignalType.SignallingStatus,
                     Description = "Signalling Server Status Requested from: " + fromChannel.ChannelPath()
                 };
 

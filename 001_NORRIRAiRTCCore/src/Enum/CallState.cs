@@ -22,6 +22,18 @@ namespace NORRIRA.iRTC.Core.Enum
         CallAlreadyAnswered = 15,
         CallDoesNotExist = 16,
         PotsCallStarted = 17,
-        PotsCallEnded = 18
+        PotsCallEnded = 18,
+        AcceptedCall = 19,
+        IncomingCall = 20,
+        RingKiosk = 21,
+        RingStarted = 22,
+        CallAccepted = 23,
+        CallSetup = 24,
+        CallDeclined = 25,
+        CallDeclineConfirmed = 26,
+        CallEnded = 27,
+        CannotConnect = 28,
+        NotAvailable = 29,
+        Outbound = 30
     }
 }

@@ -7,6 +7,7 @@ namespace NORRIRA.iRTC.Core.Enum
         Device = 2,
         Kiosk = 3,
         Api = 4,
-        TestProject = 5
+        TestProject = 5,
+        Server = 6
     }
 }

@@ -14,5 +14,6 @@ namespace NORRIRA.iRTC.Core.Enum
         Api,
         TestProject,
         Conferencing,
+        DesktopClient,
     }
 }

@@ -105,5 +105,21 @@ namespace NORRIRA.Tests
             Assert.Equal("", application.GetChannelValueFromName("device"));
             Assert.Equal("", new ApplicationChannel().GetChannelValueFromName("kiosk"));
         }
+
+        [Fact]
+        public void SignatureMatchesOnlyItsOwnFields()
+        {
+            var auth = new AuthorizationParams { ApiKey = "0a1b2c3d", ApplicationId = "app", SessionId = "s", ApartmentId = "a", Expires = "99", Salt = "x" };
+            auth.Signature = auth.GenerateSignature();
+
+            Assert.Equal("d098cc6048520f1d5af9b005d293e20d05cd2edcc1c749b2d53a379af1955025", auth.Signature);
+            Assert.True(auth.HasMatchingSigature());
+            Assert.True(auth.Equals(auth.Signature));
+            auth.Salt = "y";
+            Assert.False(auth.HasMatchingSigature());
+            auth.Salt = "x";
+            auth.ApartmentId = "b";
+            Assert.False(auth.Equals(auth.Signature));
+        }
     }
 }

@@ -1,4 +1,6 @@
 using System;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace NORRIRA.iRTC.Core.Models
 {
@@ -34,7 +36,11 @@ namespace NORRIRA.iRTC.Core.Models
 
         public static string GenerateSignature(string apiKey, string appId, string scopeId, string userId, string expires, string salt)
         {
-            return "";
+            using (var hmac = new HMACSHA256(HexStringToByteArray(apiKey)))
+            {
+                var hash = hmac.ComputeHash(Encoding.UTF8.GetBytes($"{appId}:{scopeId}:{userId}:{expires}:{salt}"));
+                return BitConverter.ToString(hash).Replace("-", "").ToLowerInvariant();
+            }
         }
 
         private static byte[] HexStringToByteArray(string hex)

@@ -234,7 +234,7 @@ namespace NORRIRA.iRTC.SDK.Conferencing.WPF
             var width = videoCaptureSettings.Width;
             var frameRate = videoCaptureSettings.FrameRate;
 
-            return Context.Instance.StartLocalMedia(videoContainer, layoutPreset, width, height, frameRate, muted).Then(media =>
+            return Context.Instance.StartLocalMedia(videoContainer, layoutPreset, height, width, frameRate, muted).Then(media =>
                 {
                     OnLocalMediaStarted?.Invoke(this, new ConferencingEvent { DateTime = DateTime.UtcNow, Description = $"Local Media Started, camera config: {width}x{height} @ {frameRate} FPS" });
                 });
@@ -458,7 +458,7 @@ namespace NORRIRA.iRTC.SDK.Conferencing.WPF
 
                 // Unlike StartLocalMedia, capture settings have no default here, so null settings
                 // throw a NullReferenceException that is rethrown wrapped.
-                Context.Instance.StartRecording(videoContainer, videoCaptureSettings.Width, videoCaptureSettings.Height, videoCaptureSettings.FrameRate, path);
+                Context.Instance.StartRecording(videoContainer, videoCaptureSettings.Height, videoCaptureSettings.Width, videoCaptureSettings.FrameRate, path);
 
             }
 

@@ -9,6 +9,8 @@ using System.Windows;
 using System.Windows.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.WPF;
+using Application = System.Windows.Application;
+using Rect = System.Windows.Rect;
 
 namespace NORRIRA.Desktop.WPF
 {
@@ -127,7 +129,7 @@ namespace NORRIRA.Desktop.WPF
             if (NorriraApiSystem.Instance.IsLoggedIn)
             {
                 e.Cancel = true;
-                if (CallSystem.Instance.State == NORRIRA.iRTC.Core.Enum.CallState.Incoming) CallSystem.Instance.DeclineCall();
+                if (CallSystem.Instance.State == NORRIRA.iRTC.Core.Enum.CallState.IncomingCall) CallSystem.Instance.DeclineCall();
                 if (CallSystem.Instance.IsInCall) CallSystem.Instance.EndCall();
 
                 Hide();

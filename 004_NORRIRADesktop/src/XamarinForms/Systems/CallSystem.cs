@@ -1,6 +1,5 @@
 using FM.IceLink;
 using FM.WebSync;
-using NORRIRA.Desktop.XamarinForms.Helpers;
 using NORRIRA.Desktop.XamarinForms.Models;
 using NORRIRA.iRTC.Core.Enum;
 using NORRIRA.iRTC.Core.Models;
@@ -28,7 +27,7 @@ namespace NORRIRA.Desktop.XamarinForms.Systems
     /// </summary>
     public class CallSystem : ViewModels.BindableModel, IDisposable
     {
-        public static CallSystem Instance { get; set; }
+        public static CallSystem Instance { get; set; } = new CallSystem();
 
         public event EventHandler CallEnded;
 
@@ -932,6 +931,8 @@ namespace NORRIRA.Desktop.XamarinForms.Systems
                             }
                         }
 
+                        _channelSubscriptionAttempts++;
+                        SubscribeToChannels(await NorriraApiSystem.Instance.GetBuildingKiosksAsync());
                     });
                 });
             }

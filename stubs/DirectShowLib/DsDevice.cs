@@ -1,0 +1,15 @@
+// Stand-in for DirectShowLib's DsDevice (device enumeration). Plain: it finds no devices here.
+using System;
+
+namespace DirectShowLib
+{
+    public class DsDevice
+    {
+        public string Name { get; }
+
+        public static DsDevice[] GetDevicesOfCat(Guid filterCategory)
+        {
+            return new DsDevice[0];
+        }
+    }
+}

@@ -1,7 +1,9 @@
-// Host program of the stand-in servers. Starts the signalling server stand-in on loopback, prints
-// its URL, and reads commands from the console: "ping <channelPath>", "force <applicationId>",
-// "quit".
+// Host program of the stand-in servers. Starts the signalling server and REST API stand-ins on
+// loopback, prints their URLs, and reads commands from the console: "ping <channelPath>",
+// "force <applicationId>", "quit".
+// Usage: StandInServer [<signallingPort> [<apiPort>]]
 using System;
+using System.IO;
 using System.Threading;
 
 namespace NORRIRA.StandIn
@@ -15,6 +17,11 @@ namespace NORRIRA.StandIn
             signalling.OnPong += (channelPath, pingId) => Console.WriteLine($"Pong {pingId} from {channelPath}");
             signalling.Start();
             Console.WriteLine("Signalling stand-in: " + signalling.Url);
+            var apiPort = args.Length > 1 ? int.Parse(args[1]) : 8091;
+            var dataFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "api.json");
+            var api = new ApiServer(apiPort, dataFile, signalling.Url);
+            api.Start();
+            Console.WriteLine("REST API stand-in: " + api.Url);
             Console.WriteLine("Commands: ping <channelPath>, force <applicationId>, quit");
 
             string line;
@@ -35,6 +42,7 @@ namespace NORRIRA.StandIn
                             break;
                         case "quit":
                             signalling.Stop();
+                            api.Stop();
                             return;
                         default:
                             Console.WriteLine("Commands: ping <channelPath>, force <applicationId>, quit");

@@ -117,11 +117,11 @@ namespace NORRIRA.iRTC.SDK
                 _websyncClient.OnNotify += (args) =>
                 {
                     // Notifications with empty data are ignored. Any other signal type arriving
-                    // here is deserialized and then dropped; only ForceDisconnect is acted on.
+                    // here is deserialized and then dropped; only ForcedUnsubscribe is acted on.
                     if (!string.IsNullOrEmpty(args.DataJson))
                     {
                         var signal = JsonConvert.DeserializeObject<Signal>(args.DataJson);
-                        // Server-pushed ForceDisconnect signals come through OnNotify rather than
+                        // Server-pushed ForcedUnsubscribe signals come through OnNotify rather than
                         // a channel subscription. The client is disconnected before the event
                         // fires, so OnForcedUnsubscribe handlers already see IsConnected as false.
                         if (signal?.SignalType == SignalType.ForcedUnsubscribe)
@@ -326,7 +326,7 @@ namespace NORRIRA.iRTC.SDK
                     case SignalType.ApplicationStatus:
                         InvokeEventForSignalType(signal, OnApplicationStatus);
                         break;
-                    // A ForceDisconnect arriving on a subscribed channel is handled the same way
+                    // A ForcedUnsubscribe arriving on a subscribed channel is handled the same way
                     // as one arriving through OnNotify: disconnect first, then raise the event.
                     case SignalType.ForcedUnsubscribe:
                         Disconnect();

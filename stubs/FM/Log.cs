@@ -6,10 +6,6 @@ namespace FM
 {
     public static class Log
     {
-        public static void Debug(string message, Exception ex = null) => Write("DEBUG", message, ex);
-
-        public static void Info(string message, Exception ex = null) => Write("INFO", message, ex);
-
         public static void Warn(string message, Exception ex = null) => Write("WARN", message, ex);
 
         public static void Error(string message, Exception ex = null) => Write("ERROR", message, ex);

@@ -250,9 +250,20 @@ namespace NORRIRA.Tests
         }
 
         [Fact]
-        public void SendWhileNotConnectedThrows()
+        public void ConnectReportsTheSignallingVersion()
         {
             _sdk.Disconnect();
+
+            var connected = Events.Next("OnConnectedToWebSync", () => SignallingFixture.Connect(_fixture.Server.Url)).Single();
+
+            Assert.Equal($"SDK successfully connected to Signaling on: {_fixture.Server.Url}, Signaling version: stand-in 1.0", connected.Description);
+            Assert.True(_sdk.IsConnected);
+        }
+
+        [Fact]
+        public void SendWhileNotConnectedThrows()
+        {
+            Events.Next("OnDisconnected", () => _sdk.Disconnect());
 
             Assert.Throws<NotConnectedException>(() => _sdk.SendVideoMute(new VideoMuteArgs()));
             Assert.IsType<NotConnectedException>(Assert.ThrowsAny<Exception>(() =>

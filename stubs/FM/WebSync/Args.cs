@@ -61,8 +61,6 @@ namespace FM.WebSync
 
     public class ServerBindArgs
     {
-        public Client Client { get; set; }
-        public Record[] Records { get; set; }
     }
 
     public class SubscribeArgs

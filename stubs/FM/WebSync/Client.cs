@@ -61,7 +61,7 @@ namespace FM.WebSync
                 }
                 catch (Exception e)
                 {
-                    failure.ErrorMessage = (e as AggregateException)?.InnerException?.Message ?? e.Message;
+                    failure.ErrorMessage = e.Message;
                     failure.Exception = e;
                 }
                 args.OnFailure?.Invoke(failure);

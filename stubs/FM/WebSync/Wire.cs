@@ -43,7 +43,17 @@ namespace FM.WebSync
         {
             var uri = new Uri(url);
             var tcp = new TcpClient();
-            if (!tcp.ConnectAsync(uri.Host, uri.Port).Wait(timeout))
+            bool connected;
+            try
+            {
+                connected = tcp.ConnectAsync(uri.Host, uri.Port).Wait(timeout);
+            }
+            catch (AggregateException e)
+            {
+                tcp.Close();
+                throw e.InnerException ?? e;
+            }
+            if (!connected)
             {
                 tcp.Close();
                 throw new TimeoutException("No answer from " + uri.Authority + " in " + timeout + " ms");

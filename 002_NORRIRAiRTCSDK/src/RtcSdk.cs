@@ -482,6 +482,7 @@ namespace NORRIRA.iRTC.SDK
                     {
                         // Success and failure are reported through events. The meta data carries
                         // the channel path so a handler can tell which subscription completed.
+                        _isSubscribedToChannels = true;
                         OnSuccessfullySubscribedToChannel?.Invoke(this,
                             new SignalEvent
                             {
@@ -1633,6 +1634,7 @@ namespace NORRIRA.iRTC.SDK
                 {
                     _websyncClient.Disconnect();
                     _isConnected = false;
+                    _isSubscribedToChannels = false;
                     
                     // OnDisconnected receives plain EventArgs here but a SignalEvent after a
                     // stream failure, so handlers must not assume the argument type.

@@ -38,7 +38,6 @@ namespace FM.IceLink
 
     public enum ConnectionState
     {
-        New,
         Connected,
         Closing,
         Closed,
@@ -65,7 +64,7 @@ namespace FM.IceLink
         public Error Error { get; }
 
         /// <summary>
-        /// Never raised: the state stays New.
+        /// Never raised.
         /// </summary>
         public event Action1<Connection> OnStateChange
         {

@@ -11,26 +11,14 @@ namespace FM.IceLink
     {
         public AudioConfig(int clockRate, int channelCount)
         {
-            ClockRate = clockRate;
-            ChannelCount = channelCount;
         }
-
-        public int ClockRate { get; }
-        public int ChannelCount { get; }
     }
 
     public class VideoConfig
     {
         public VideoConfig(int width, int height, double frameRate)
         {
-            Width = width;
-            Height = height;
-            FrameRate = frameRate;
         }
-
-        public int Width { get; }
-        public int Height { get; }
-        public double FrameRate { get; }
     }
 
     public abstract class MediaFormat<T>

@@ -41,9 +41,6 @@ namespace FM.IceLink
         public Future<T> Then(Action<T> resolve) =>
             Continue<T>((next, result) => { resolve(result); next.Resolve(result); }, (next, ex) => next.Reject(ex));
 
-        public Future<R> Then<R>(Func<T, R> resolve) =>
-            Continue<R>((next, result) => next.Resolve(resolve(result)), (next, ex) => next.Reject(ex));
-
         public Future<R> Then<R>(Func<T, Future<R>> resolve) =>
             Continue<R>((next, result) =>
             {

@@ -8,9 +8,6 @@ namespace Xamarin.Forms.Platform.WPF
     {
         public NativeViewWrapper(FrameworkElement nativeElement)
         {
-            NativeElement = nativeElement;
         }
-
-        public FrameworkElement NativeElement { get; }
     }
 }

@@ -263,8 +263,11 @@ namespace NORRIRA.Tests
         [Fact]
         public void SendWhileNotConnectedThrows()
         {
+            Events.Next("OnSuccessfullySubscribedToChannel", () => _sdk.SubscribeToChannel(_fixture.Kiosk2));
+            Assert.True(_sdk.IsSubscribedToChannels);
             Events.Next("OnDisconnected", () => _sdk.Disconnect());
 
+            Assert.False(_sdk.IsSubscribedToChannels);
             Assert.Throws<NotConnectedException>(() => _sdk.SendVideoMute(new VideoMuteArgs()));
             Assert.IsType<NotConnectedException>(Assert.ThrowsAny<Exception>(() =>
                 _sdk.GetSignallingServerStatus(new SignallingServerStatusRequestArgs())).InnerException);

@@ -33,13 +33,11 @@ namespace FM.WebSync
 
     public class ConnectSuccessArgs
     {
-        public Client Client { get; set; }
         public string MetaJson { get; set; }
     }
 
     public class ConnectFailureArgs
     {
-        public Client Client { get; set; }
         public string ErrorMessage { get; set; }
         public Exception Exception { get; set; }
         /// <summary>Set to false to stop the retries.</summary>
@@ -48,14 +46,12 @@ namespace FM.WebSync
 
     public class StreamFailureArgs
     {
-        public Client Client { get; set; }
         public string ErrorMessage { get; set; }
         public Exception Exception { get; set; }
     }
 
     public class NotifyReceiveArgs
     {
-        public Client Client { get; set; }
         public string DataJson { get; set; }
     }
 
@@ -79,13 +75,10 @@ namespace FM.WebSync
 
     public class SubscribeSuccessArgs
     {
-        public Client Client { get; set; }
-        public string Channel { get; set; }
     }
 
     public class SubscribeFailureArgs
     {
-        public Client Client { get; set; }
         public string ErrorMessage { get; set; }
         public Exception Exception { get; set; }
     }
@@ -93,7 +86,6 @@ namespace FM.WebSync
     public class SubscribeReceiveArgs
     {
         public Client Client { get; set; }
-        public string Channel { get; set; }
         public string DataJson { get; set; }
     }
 
@@ -111,14 +103,10 @@ namespace FM.WebSync
 
     public class UnsubscribeSuccessArgs
     {
-        public Client Client { get; set; }
-        public string Channel { get; set; }
     }
 
     public class UnsubscribeFailureArgs
     {
-        public Client Client { get; set; }
-        public string ErrorMessage { get; set; }
         public Exception Exception { get; set; }
     }
 

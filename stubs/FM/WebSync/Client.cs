@@ -40,7 +40,7 @@ namespace FM.WebSync
             var backoff = new BackoffArgs();
             while (true)
             {
-                var failure = new ConnectFailureArgs { Client = this, Retry = args.RetryMode != ConnectRetryMode.None };
+                var failure = new ConnectFailureArgs { Retry = args.RetryMode != ConnectRetryMode.None };
                 try
                 {
                     var wire = Wire.Open(_requestUrl, args.RequestTimeout);
@@ -52,7 +52,7 @@ namespace FM.WebSync
                         ClientId = reply.ClientId;
                         _wire = wire;
                         new Thread(() => ReceiveLoop(wire, args)) { IsBackground = true }.Start();
-                        args.OnSuccess?.Invoke(new ConnectSuccessArgs { Client = this, MetaJson = reply.MetaJson });
+                        args.OnSuccess?.Invoke(new ConnectSuccessArgs { MetaJson = reply.MetaJson });
                         return;
                     }
                     wire.Dispose();
@@ -92,7 +92,6 @@ namespace FM.WebSync
             wire.Dispose();
             args.OnStreamFailure?.Invoke(new StreamFailureArgs
             {
-                Client = this,
                 ErrorMessage = error?.Message ?? "The server closed the link",
                 Exception = error
             });
@@ -112,12 +111,11 @@ namespace FM.WebSync
                             subscription.OnReceive?.Invoke(new SubscribeReceiveArgs
                             {
                                 Client = this,
-                                Channel = message.Channel,
                                 DataJson = message.DataJson
                             });
                         break;
                     case "notify":
-                        OnNotify?.Invoke(new NotifyReceiveArgs { Client = this, DataJson = message.DataJson });
+                        OnNotify?.Invoke(new NotifyReceiveArgs { DataJson = message.DataJson });
                         break;
                 }
             }
@@ -151,12 +149,11 @@ namespace FM.WebSync
                 if (reply.Successful)
                 {
                     _subscriptions[args.Channel] = args;
-                    args.OnSuccess?.Invoke(new SubscribeSuccessArgs { Client = this, Channel = args.Channel });
+                    args.OnSuccess?.Invoke(new SubscribeSuccessArgs());
                 }
                 else
                     args.OnFailure?.Invoke(new SubscribeFailureArgs
                     {
-                        Client = this,
                         ErrorMessage = reply.Error,
                         Exception = new Exception(reply.Error)
                     });
@@ -170,15 +167,10 @@ namespace FM.WebSync
                 if (reply.Successful)
                 {
                     _subscriptions.TryRemove(args.Channel, out _);
-                    args.OnSuccess?.Invoke(new UnsubscribeSuccessArgs { Client = this, Channel = args.Channel });
+                    args.OnSuccess?.Invoke(new UnsubscribeSuccessArgs());
                 }
                 else
-                    args.OnFailure?.Invoke(new UnsubscribeFailureArgs
-                    {
-                        Client = this,
-                        ErrorMessage = reply.Error,
-                        Exception = new Exception(reply.Error)
-                    });
+                    args.OnFailure?.Invoke(new UnsubscribeFailureArgs { Exception = new Exception(reply.Error) });
             });
         }
 

@@ -245,6 +245,7 @@ namespace NORRIRA.Desktop.XamarinForms.Systems
         private Collection<IceServer> iceServers = new Collection<IceServer>();
         private int _channelSubscriptionAttempts = 0;
         private TimeSpan _resubscribeInterval = TimeSpan.FromSeconds(30);
+        private int _resubscribePending = 0;
         private int _refreshDataAfterChannelSubscriptionAttempts = 10;
         private string _callMeKioskId;
         DateTime lastReceivedSignalStatus;
@@ -889,7 +890,8 @@ namespace NORRIRA.Desktop.XamarinForms.Systems
         {
             try
             {
-                if (_isDisposed)
+                // One retry is pending at a time; failures while it waits are covered by it.
+                if (_isDisposed || Interlocked.Exchange(ref _resubscribePending, 1) == 1)
                 {
                     return;
                 }
@@ -899,6 +901,7 @@ namespace NORRIRA.Desktop.XamarinForms.Systems
                     // Waits 30 seconds, then gives up if the instance was disposed or a
                     // subscription succeeded in the meantime.
                     await Task.Delay(_resubscribeInterval);
+                    _resubscribePending = 0;
 
                     if (_isDisposed || ConnectedToChannels)
                     {
@@ -931,8 +934,15 @@ namespace NORRIRA.Desktop.XamarinForms.Systems
                             }
                         }
 
-                        _channelSubscriptionAttempts++;
-                        SubscribeToChannels(await NorriraApiSystem.Instance.GetBuildingKiosksAsync());
+                        try
+                        {
+                            _channelSubscriptionAttempts++;
+                            SubscribeToChannels(await NorriraApiSystem.Instance.GetBuildingKiosksAsync());
+                        }
+                        catch (Exception ex)
+                        {
+                            LogHelper.Error(ex);
+                        }
                     });
                 });
             }
@@ -991,7 +1001,7 @@ namespace NORRIRA.Desktop.XamarinForms.Systems
 
 
                     localCall.CallId = callId;
-                    UpdateLocalCall(CallState.IncomingCall, callId, se.FromChannel);
+                    UpdateLocalCall(CallState.IncomingCall, callId, se.ConferenceChannel);
 
                     // The stored kiosk id is cleared on the first matching call, so only one
                     // incoming call per request is treated as a call-back.

@@ -18,7 +18,8 @@ namespace NORRIRA.Tests
 {
     /// <summary>
     /// Starts the signalling stand-in once and keeps the SDK's single instance connected to it as
-    /// application "tests", subscribed to the apartment and two kiosk channels.
+    /// application "tests", subscribed to the apartment and two kiosk channels: a test that
+    /// reconnects without subscribing leaves them to be subscribed again.
     /// </summary>
     public class SignallingFixture : IDisposable
     {
@@ -36,8 +37,8 @@ namespace NORRIRA.Tests
         public RtcSdk Connected()
         {
             var sdk = RtcSdk.Instance;
-            if (sdk.IsConnected) return sdk;
-            Connect(Server.Url);
+            if (sdk.IsConnected && sdk.IsSubscribedToChannels) return sdk;
+            if (!sdk.IsConnected) Connect(Server.Url);
             foreach (var channel in new[] { Apartment, Kiosk, Kiosk2 })
                 Events.Next("OnSuccessfullySubscribedToChannel", () => sdk.SubscribeToChannel(channel));
             return sdk;
@@ -263,7 +264,6 @@ namespace NORRIRA.Tests
         [Fact]
         public void SendWhileNotConnectedThrows()
         {
-            Events.Next("OnSuccessfullySubscribedToChannel", () => _sdk.SubscribeToChannel(_fixture.Kiosk2));
             Assert.True(_sdk.IsSubscribedToChannels);
             Events.Next("OnDisconnected", () => _sdk.Disconnect());
 

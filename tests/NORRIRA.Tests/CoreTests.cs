@@ -115,6 +115,7 @@ namespace NORRIRA.Tests
             Assert.Equal("d098cc6048520f1d5af9b005d293e20d05cd2edcc1c749b2d53a379af1955025", auth.Signature);
             Assert.True(auth.HasMatchingSigature());
             Assert.True(auth.Equals(auth.Signature));
+            Assert.False(auth.Equals(""));
             auth.Salt = "y";
             Assert.False(auth.HasMatchingSigature());
             auth.Salt = "x";

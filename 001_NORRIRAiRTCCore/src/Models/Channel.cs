@@ -31,7 +31,7 @@ namespace NORRIRA.iRTC.Core.Models
 
             var channelSegments = channelPath.Split('/').ToList();
 
-            if (channelSegments == null || !channelSegments.Any()) throw new Exception("Could not determing Channel Prefix and Id");
+            if (channelSegments == null || channelSegments.Count < 3) throw new Exception("Could not determing Channel Prefix and Id");
 
             var prefix = channelSegments[1];
             if (string.IsNullOrEmpty(prefix)) throw new Exception("Could not determing Channel Prefix");
@@ -41,6 +41,7 @@ namespace NORRIRA.iRTC.Core.Models
 
             Id = id;
             Prefix = prefix;
+            Type = System.Enum.TryParse(prefix, true, out ChannelType type) ? type : ChannelType.Unknown;
         }
 
         public string ChannelPath()

@@ -54,15 +54,11 @@ namespace NORRIRA.iRTC.Core.Utilities {
 		/// </summary>
 		public static ChannelParts GetChannelParts(string channelPath) {
 			if (string.IsNullOrEmpty(channelPath)) throw new Exception("Empty or invalid Channel Path");
-			// Split always returns at least one element, so the null and Any checks that follow
-			// never fail.
+			// A path with fewer than two slashes, such as "kiosk" or "/kiosk", has no prefix and id.
 			var channelIdParts = channelPath.Split('/').ToList();
-			if (channelIdParts == null || !channelIdParts.Any()) throw new Exception("Could not determing Channel Prefix and Id");
-			// A path with no slash, such as "kiosk", yields one part, and this index throws an
-			// index-out-of-range exception rather than the messages below.
+			if (channelIdParts == null || channelIdParts.Count < 3) throw new Exception("Could not determing Channel Prefix and Id");
 			var prefix = channelIdParts[1];
 			if (string.IsNullOrEmpty(prefix)) throw new Exception("Could not determing Channel Prefix");
-			// A path with only one slash, such as "/kiosk", throws here for the same reason.
 			var id = channelIdParts[2];
 			if (string.IsNullOrEmpty(id)) throw new Exception("Could not determing Channel Id");
 			return new ChannelParts { Id = id, Prefix = prefix };

@@ -97,8 +97,9 @@ namespace NORRIRA.iRTC.SDK
         {
             try
             {
-                // Every Connect creates a new Client, and the reference to any previous client is
-                // overwritten. Handlers that were attached to the old client stay attached to it.
+                // Every Connect creates a new Client. Any previous client is disconnected first, so
+                // its link, retries and handlers can no longer reach this session.
+                _websyncClient?.Disconnect();
                 _websyncClient = new Client(connectArgs.WebsyncServerUrl);
 
                 _websyncClient.OnServerBind += e =>
@@ -140,9 +141,10 @@ namespace NORRIRA.iRTC.SDK
                     timeout = (int)connectArgs.RequestTimeout.Value.TotalMilliseconds;
 
                 // This is converted once, outside the backoff lambda, so every retry uses the same
-                // cap. A cap of zero or less makes every retry after the first wait at most that
+                // cap, held within int so the default TimeSpan.MaxValue does not wrap to a negative
+                // or arbitrary wait. A cap of zero or less makes every retry after the first wait at most that
                 // value.
-                var maxTimeForRetryBackoff = (int)connectArgs.MaxTimeForRetryBackoff.TotalMilliseconds;
+                var maxTimeForRetryBackoff = (int)Math.Min(connectArgs.MaxTimeForRetryBackoff.TotalMilliseconds, int.MaxValue);
 
                 _websyncClient.Connect(new ConnectArgs()
                 {
@@ -177,7 +179,8 @@ namespace NORRIRA.iRTC.SDK
                     OnStreamFailure = (e) =>
                     {
                         // Clearing the flag makes IsConnected false and every send method throw
-                        // NotConnectedException until Connect succeeds again.
+                        // NotConnectedException until a connect succeeds again, either a new Connect
+                        // or the client's own reconnect, which raises OnSuccess once more.
                         _isConnected = false;
 
 
@@ -374,7 +377,7 @@ namespace NORRIRA.iRTC.SDK
 
         /// <summary>
         /// Both the SDK flag and the WebSync client's own state must be true. A client that
-        /// reconnects on its own does not set the flag again; only a successful Connect does.
+        /// reconnects on its own sets the flag again through the connect's success callback.
         /// </summary>
         public bool IsConnected => _isConnected && IsConnectedToWebSync();
 
@@ -408,6 +411,10 @@ namespace NORRIRA.iRTC.SDK
                 {
                     var signallingServerVersion = success.MetaData;
 
+                    // The flag is set before OnConnectedToWebSync and OnConnected run, so their
+                    // handlers read IsConnected as true and may send at once.
+                    _isConnected = true;
+
                     //Raise connectedtowebsync
                     OnConnectedToWebSync?.Invoke(this, new SignalEvent
                     {
@@ -422,11 +429,6 @@ namespace NORRIRA.iRTC.SDK
                         Description =
                             $"Successfully connected to iRTC SDK, version: {typeof(RtcSdk).GetTypeInfo().Assembly.GetName().Version}"
                     });
-
-                    // The flag is set only after OnConnectedToWebSync and OnConnected have run.
-                    // Handlers of those events therefore still read IsConnected as false, and a
-                    // send method called from inside them throws NotConnectedException.
-                    _isConnected = true;
                 }, failure =>
                 {
                     // A failed connect clears the flag even if an earlier connection had set it.
@@ -1628,8 +1630,8 @@ namespace NORRIRA.iRTC.SDK
         {
             try
             {
-                // Nothing is done unless the SDK is fully connected. Calling this twice, or before
-                // Connect, simply returns true.
+                // OnDisconnected is raised only when the SDK is fully connected. Calling this twice,
+                // or before Connect, simply returns true.
                 if (IsConnected)
                 {
                     _websyncClient.Disconnect();
@@ -1640,6 +1642,9 @@ namespace NORRIRA.iRTC.SDK
                     // stream failure, so handlers must not assume the argument type.
                     OnDisconnected?.Invoke(this, new EventArgs());
                 }
+                // A client that lost its link may still be connected or reconnecting on its own:
+                // it is stopped too.
+                else _websyncClient?.Disconnect();
                 // True is returned whether or not a disconnect actually took place. Failures
                 // surface as exceptions, not as false.
                 return true;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using FM.WebSync;
 using Newtonsoft.Json;
@@ -44,7 +45,7 @@ namespace NORRIRA.Tests
             return sdk;
         }
 
-        public static void Connect(string url, ConnectRetryMode retryMode = ConnectRetryMode.Intelligent)
+        public static void Connect(string url, ConnectRetryMode retryMode = ConnectRetryMode.Intelligent, bool synchronous = true)
         {
             RtcSdk.Instance.Connect(new RtcSdkConnectArgs
             {
@@ -52,7 +53,7 @@ namespace NORRIRA.Tests
                 ApplicationId = ApplicationId,
                 SubscriberType = SubscriberType.DesktopClient,
                 RetryMode = retryMode,
-                Synchronous = true
+                Synchronous = synchronous
             });
         }
 
@@ -237,28 +238,77 @@ namespace NORRIRA.Tests
         }
 
         [Fact]
-        public void LostLinkRaisesStreamFailure()
+        public void LostLinkRaisesStreamFailureAndReconnects()
         {
             var other = new SignallingServer(0);
             other.Start();
             var url = other.Url;
+            var port = new Uri(url).Port;
             SignallingFixture.Connect(url);
 
             var failure = Events.Next("OnStreamFailure", other.Stop).Single();
 
             Assert.StartsWith("Connection to Signalling has been lost for: " + url, failure.Description);
             Assert.False(_sdk.IsConnected);
+
+            var again = new SignallingServer(port);
+            Events.Next("OnConnected", again.Start);
+            Assert.True(_sdk.IsConnected);
+
+            // Disconnect while the client reconnects on its own stops it.
+            Events.Next("OnStreamFailure", again.Stop);
+            _sdk.Disconnect();
+            var third = new SignallingServer(port);
+            third.Start();
+            Thread.Sleep(1500);
+            var reconnected = _sdk.IsConnectedToWebSync();
+            third.Stop();
+            Assert.False(reconnected);
+        }
+
+        [Fact]
+        public void ConnectAgainStopsTheFailedClient()
+        {
+            var closed = new SignallingServer(0);
+            closed.Start();
+            var url = closed.Url;
+            closed.Stop();
+            _sdk.Disconnect();
+            var failures = 0;
+            EventHandler count = (sender, e) => Interlocked.Increment(ref failures);
+            _sdk.OnFailedToConnect += count;
+
+            // The failed client retries in the background, 500 ms and then 1 s apart.
+            SignallingFixture.Connect(url, synchronous: false);
+            Thread.Sleep(1200);
+            Assert.InRange(failures, 1, 3);
+            SignallingFixture.Connect(_fixture.Server.Url);
+            var before = failures;
+            Thread.Sleep(1500);
+            _sdk.OnFailedToConnect -= count;
+
+            Assert.Equal(before, failures);
+            Assert.True(_sdk.IsConnected);
         }
 
         [Fact]
         public void ConnectReportsTheSignallingVersion()
         {
             _sdk.Disconnect();
+            Exception sendError = null;
+            EventHandler send = (sender, e) =>
+            {
+                try { _sdk.SendVideoMute(new VideoMuteArgs { FromChannel = _apartment, ToChannel = _kiosk }); }
+                catch (Exception ex) { sendError = ex; }
+            };
+            _sdk.OnConnected += send;
 
             var connected = Events.Next("OnConnectedToWebSync", () => SignallingFixture.Connect(_fixture.Server.Url)).Single();
+            _sdk.OnConnected -= send;
 
             Assert.Equal($"SDK successfully connected to Signaling on: {_fixture.Server.Url}, Signaling version: stand-in 1.0", connected.Description);
             Assert.True(_sdk.IsConnected);
+            Assert.Null(sendError);
         }
 
         [Fact]

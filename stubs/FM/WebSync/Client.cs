@@ -1,7 +1,8 @@
 // Stand-in for the FM.WebSync client, which no registry serves: connects to the signalling server
 // stand-in over loopback (host and port from the URL), retries a failed connect through the
-// RetryBackoff while Retry stays true, keeps subscriptions, and reports a dropped link through
-// OnStreamFailure.
+// RetryBackoff while Retry stays true, keeps subscriptions, reports a dropped link through
+// OnStreamFailure and then, unless RetryMode is None, connects again the same way, raising OnSuccess
+// once more and subscribing its channels again; Disconnect stops it.
 using System;
 using System.Collections.Concurrent;
 using System.Threading;
@@ -16,6 +17,7 @@ namespace FM.WebSync
         private readonly ConcurrentDictionary<string, SubscribeArgs> _subscriptions = new ConcurrentDictionary<string, SubscribeArgs>();
         private Wire _wire;
         private int _lastRequestId;
+        private volatile bool _disconnected;
 
         public Client(string requestUrl)
         {
@@ -31,6 +33,7 @@ namespace FM.WebSync
 
         public void Connect(ConnectArgs args)
         {
+            _disconnected = false;
             if (args.Synchronous == true) ConnectWithRetry(args);
             else Task.Run(() => ConnectWithRetry(args));
         }
@@ -38,7 +41,7 @@ namespace FM.WebSync
         private void ConnectWithRetry(ConnectArgs args)
         {
             var backoff = new BackoffArgs();
-            while (true)
+            while (!_disconnected)
             {
                 var failure = new ConnectFailureArgs { Retry = args.RetryMode != ConnectRetryMode.None };
                 try
@@ -51,7 +54,14 @@ namespace FM.WebSync
                         wire.KeepOpen();
                         ClientId = reply.ClientId;
                         _wire = wire;
+                        // A Disconnect made while this attempt ran wins over it.
+                        if (_disconnected)
+                        {
+                            Disconnect();
+                            return;
+                        }
                         new Thread(() => ReceiveLoop(wire, args)) { IsBackground = true }.Start();
+                        foreach (var subscription in _subscriptions.Values) Subscribe(subscription);
                         args.OnSuccess?.Invoke(new ConnectSuccessArgs { MetaJson = reply.MetaJson });
                         return;
                     }
@@ -64,6 +74,7 @@ namespace FM.WebSync
                     failure.ErrorMessage = e.Message;
                     failure.Exception = e;
                 }
+                if (_disconnected) return;
                 args.OnFailure?.Invoke(failure);
                 if (!failure.Retry) return;
                 backoff.LastTimeout = args.RetryBackoff(backoff);
@@ -95,6 +106,7 @@ namespace FM.WebSync
                 ErrorMessage = error?.Message ?? "The server closed the link",
                 Exception = error
             });
+            if (args.RetryMode != ConnectRetryMode.None) ConnectWithRetry(args);
         }
 
         private void Dispatch(Message message)
@@ -181,6 +193,7 @@ namespace FM.WebSync
 
         public void Disconnect()
         {
+            _disconnected = true;
             var wire = Interlocked.Exchange(ref _wire, null);
             wire?.Dispose();
             _subscriptions.Clear();

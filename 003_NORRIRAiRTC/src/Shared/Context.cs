@@ -64,6 +64,7 @@ namespace NORRIRA.iRTC.Shared
                     process.WaitForExit();
 
                     var mkvMergeExitCode = process.ExitCode;
+                    process.Dispose();
 
                     return new RecordingFile
                     {
@@ -98,6 +99,7 @@ namespace NORRIRA.iRTC.Shared
                 {
                     process.WaitForExit();
                     var mkvMergeExitCode = process.ExitCode;
+                    process.Dispose();
 
                     return new RecordingFile
                     {
@@ -170,6 +172,7 @@ namespace NORRIRA.iRTC.Shared
                     if (videoContainer == null)
                         throw new Exception("Invalid container or invalid container type");
                                         
+                    _aecContext?.Destroy();
                     _aecContext = CreateAecContext();
 
                     // Local media must be created on the container's UI thread because it owns WPF
@@ -239,6 +242,7 @@ namespace NORRIRA.iRTC.Shared
             // on connect or join failure, on a peer connection reaching Failed, or on a
             // synchronous validation error.
             Promise<FM.IceLink.RemoteMedia> promise = new Promise<FM.IceLink.RemoteMedia>();
+            RemoteMedia currentRemoteMedia = null;
             try
             {
                 if (videoContainer == null) throw new Exception("Invalid Video Container");
@@ -253,7 +257,8 @@ namespace NORRIRA.iRTC.Shared
                     // The remote media is captured in a local variable so that each callback tears
                     // down this call's instance, even if _remoteMedia is later replaced or
                     // cleared.
-                    var currentRemoteMedia = new WpfRemoteMedia(false, false, _aecContext);
+                    currentRemoteMedia = new WpfRemoteMedia(false, false, _aecContext);
+                    var openConnections = 0;
                     _remoteMedia = currentRemoteMedia;
                     var conferenceSignallingSubscription = JsonConvert.SerializeObject(new SignallingAuthorization
                     {
@@ -304,6 +309,7 @@ namespace NORRIRA.iRTC.Shared
 
 
                                     var connection = new Connection(streams.ToArray());
+                                    System.Threading.Interlocked.Increment(ref openConnections);
                                     // The timeout is in milliseconds, so a stream with no traffic
                                     // for 2 seconds is treated as dead.
                                     connection.DeadStreamTimeout = 2000;
@@ -322,12 +328,13 @@ namespace NORRIRA.iRTC.Shared
                                             case ConnectionState.Connected:
                                                 OnPeerJoined?.Invoke(this, JsonConvert.SerializeObject(peerInfo));
                                                 break;
-                                            // Closing or Failing removes the shared remote view
-                                            // and media; the later Closed or Failed state is what
-                                            // reports the peer as left.
+                                            // The last peer's Closing or Failing removes the
+                                            // shared remote view and media; the later Closed or
+                                            // Failed state is what reports the peer as left.
                                             case ConnectionState.Closing:
                                             case ConnectionState.Failing:
-                                                CleanRemoteMediaForCall(currentRemoteMedia);
+                                                if (System.Threading.Interlocked.Decrement(ref openConnections) == 0)
+                                                    CleanRemoteMediaForCall(currentRemoteMedia);
                                                 break;
                                             case ConnectionState.Closed:
                                                 OnPeerLeft?.Invoke(this, JsonConvert.SerializeObject(peerInfo));
@@ -345,7 +352,7 @@ namespace NORRIRA.iRTC.Shared
                                 },
                                 OnFailure = (joinFailureArgs) =>
                                 {
-                                    CleanRemoteMediaForCall(_remoteMedia);
+                                    CleanRemoteMediaForCall(currentRemoteMedia);
                                     promise.Reject(joinFailureArgs.Exception);
 
                                 },
@@ -357,7 +364,7 @@ namespace NORRIRA.iRTC.Shared
                         },
                         OnFailure = (connectFailureArgs) =>
                         {
-                            CleanRemoteMediaForCall(_remoteMedia);
+                            CleanRemoteMediaForCall(currentRemoteMedia);
                             promise.Reject(connectFailureArgs.Exception);
                             // Retry is disabled so a failed connect does not reconnect after the
                             // promise has already been rejected.
@@ -369,7 +376,7 @@ namespace NORRIRA.iRTC.Shared
             }
             catch (Exception ex)
             {
-                CleanRemoteMediaForCall(_remoteMedia);
+                CleanRemoteMediaForCall(currentRemoteMedia);
                 promise.Reject(ex);
             }
 
@@ -379,8 +386,9 @@ namespace NORRIRA.iRTC.Shared
         private void CleanRemoteMediaForCall(RemoteMedia remoteMedia)
         {
             // Guards against repeated cleanup, because several callbacks can race to clean the
-            // same media.
-            if (remoteMedia == null) return;
+            // same media: only the media still in the field is cleaned, so a late cleanup from an
+            // earlier call leaves the current call's media alone.
+            if (remoteMedia == null || remoteMedia != _remoteMedia) return;
             _remoteMedia = null;
             _layoutManager?.RemoveRemoteView(remoteMedia.Id);
             DestroyRemoteMedia(remoteMedia);
@@ -544,11 +552,10 @@ namespace NORRIRA.iRTC.Shared
                 _aecContext?.Destroy();
                 _aecContext = CreateAecContext();
 
-                // Local media is created inside a queued UI-thread action, but the lines after
-                // this block read _localMedia straight away on the calling thread. They therefore
-                // depend on the action having already run, or on _localMedia still holding a
-                // previous instance.
-                videoContainer.Dispatcher.BeginInvoke(new Action(() =>
+                // Local media is created on the container's UI thread. Invoke runs the action
+                // there and returns only after it, because the lines after this block read the new
+                // _localMedia straight away.
+                videoContainer.Dispatcher.Invoke(new Action(() =>
                 {
                     _localMedia = CreateLocalMedia(new VideoConfig(width, height, frameRate), _aecContext);
                     _localMedia.AudioTrack.Source.GetInputs().Then(inputs =>
@@ -583,7 +590,7 @@ namespace NORRIRA.iRTC.Shared
 
         }
 
-        public void StopRecording()
+        public async void StopRecording()
         {
             try
             {
@@ -592,17 +599,17 @@ namespace NORRIRA.iRTC.Shared
                     return;
                 }
 
-                // The recording toggles and Stop are queued to the UI thread and not awaited, so
-                // the file checks and the external merge below run before the queued stop has
-                // executed.
-                canvasContainer.Dispatcher.BeginInvoke(new Action(() =>
+                // The recording toggles and Stop run on the UI thread and are awaited, so the file
+                // checks and the external merge below run after the stop has closed the files, and
+                // off the UI thread, which the merge would otherwise block.
+                await canvasContainer.Dispatcher.InvokeAsync(new Action(() =>
                 {
                     _localMedia.ToggleAudioRecording();
                     _localMedia.ToggleVideoRecording();
                     _localMedia.Stop();
                     canvasContainer.Children.Clear();
                     _aecContext?.Destroy();
-                }));
+                })).Task.ConfigureAwait(false);
                 var audioRecordingFile = "audio.mkv";
                 var videoRecordingFile = "video.mkv";
 
@@ -613,8 +620,8 @@ namespace NORRIRA.iRTC.Shared
                     throw new Exception("Video recording file: " + videoRecordingFile + " not found");
 
                 // Get the fully qualified paths
-                var fullPathAudio = AppDomain.CurrentDomain.BaseDirectory + "\\" + audioRecordingFile;
-                var fullPathVideo = AppDomain.CurrentDomain.BaseDirectory + "\\" + videoRecordingFile;
+                var fullPathAudio = Path.GetFullPath(audioRecordingFile);
+                var fullPathVideo = Path.GetFullPath(videoRecordingFile);
 
                 // Merge runs first because conversion reads the merged MKV; the MP4 path shares
                 // the same GUID stem. Either call may return null when no process starts, and that
@@ -656,9 +663,9 @@ namespace NORRIRA.iRTC.Shared
                     return;
                 }
 
-                // This teardown matches StopRecording but skips the merge; the finally block
-                // removes the partial intermediate files.
-                canvasContainer.Dispatcher.BeginInvoke(new Action(() =>
+                // This teardown matches StopRecording but skips the merge; Invoke lets it close the
+                // files before the finally block removes the partial intermediate files.
+                canvasContainer.Dispatcher.Invoke(new Action(() =>
                 {
                     _localMedia.ToggleAudioRecording();
                     _localMedia.ToggleVideoRecording();

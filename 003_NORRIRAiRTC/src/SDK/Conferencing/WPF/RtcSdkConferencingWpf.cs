@@ -143,10 +143,8 @@ namespace NORRIRA.iRTC.SDK.Conferencing.WPF
                     // are always a SignalEvent.
                     var recordingFiles = JsonConvert.DeserializeObject<List<RecordingFile>>(((SignalEvent)args).MetaData);
 
-                    // These are sequences rather than single names, so the description below shows
-                    // their type name and not the file names.
-                    var mkvFile = recordingFiles.Where(f => f.Name.ToUpper().EndsWith(".MKV"));
-                    var mp4File = recordingFiles.Where(f => f.Name.ToUpper().EndsWith(".MP4"));
+                    var mkvFile = recordingFiles.FirstOrDefault(f => f.Name.ToUpper().EndsWith(".MKV"))?.Name;
+                    var mp4File = recordingFiles.FirstOrDefault(f => f.Name.ToUpper().EndsWith(".MP4"))?.Name;
 
                     OnRecordingStopped?.Invoke(this, new SignalEvent { Description = $"Successfully ended a recording, MKV File: {mkvFile}, MP4 File: {mp4File}", MetaData = ((SignalEvent)args).MetaData });
                 };
@@ -214,7 +212,7 @@ namespace NORRIRA.iRTC.SDK.Conferencing.WPF
             LayoutPreset layoutPreset = null)
         {
             // Running is set before the start completes, so a second call during startup is
-            // rejected even if the first start later fails.
+            // rejected; a failed start stops local media again, which clears it.
             if (LocalMediaRunning)
                 throw new Exception("Cannot start local media, reason: Local Media is already running.");
 
@@ -237,7 +235,7 @@ namespace NORRIRA.iRTC.SDK.Conferencing.WPF
             return Context.Instance.StartLocalMedia(videoContainer, layoutPreset, height, width, frameRate, muted).Then(media =>
                 {
                     OnLocalMediaStarted?.Invoke(this, new ConferencingEvent { DateTime = DateTime.UtcNow, Description = $"Local Media Started, camera config: {width}x{height} @ {frameRate} FPS" });
-                });
+                }).Fail(exception => StopLocalMedia(videoContainer));
         }
 
         /// <summary>
@@ -451,10 +449,13 @@ namespace NORRIRA.iRTC.SDK.Conferencing.WPF
         {
             try
             {
-                // Device list forwarding is also subscribed here; calling this while local media
-                // runs adds a second handler.
-                Context.Instance.OnAudioInputsAvailable += HandleOnAudioInputsAvailable;
-                Context.Instance.OnVideoInputsAvailable += HandleOnVideoInputsAvailable;
+                // Device list forwarding is also subscribed here, unless local media runs and
+                // already forwards it.
+                if (!LocalMediaRunning)
+                {
+                    Context.Instance.OnAudioInputsAvailable += HandleOnAudioInputsAvailable;
+                    Context.Instance.OnVideoInputsAvailable += HandleOnVideoInputsAvailable;
+                }
 
                 // Unlike StartLocalMedia, capture settings have no default here, so null settings
                 // throw a NullReferenceException that is rethrown wrapped.
@@ -475,10 +476,12 @@ namespace NORRIRA.iRTC.SDK.Conferencing.WPF
         {
             try
             {
-                // Unsubscribing removes one handler, which may be the one added by
-                // StartLocalMedia, not this method's.
-                Context.Instance.OnAudioInputsAvailable -= HandleOnAudioInputsAvailable;
-                Context.Instance.OnVideoInputsAvailable -= HandleOnVideoInputsAvailable;
+                // While local media runs, the forwarding is its own and stays subscribed.
+                if (!LocalMediaRunning)
+                {
+                    Context.Instance.OnAudioInputsAvailable -= HandleOnAudioInputsAvailable;
+                    Context.Instance.OnVideoInputsAvailable -= HandleOnVideoInputsAvailable;
+                }
 
                 Context.Instance.StopRecording();
 
@@ -497,8 +500,11 @@ namespace NORRIRA.iRTC.SDK.Conferencing.WPF
         {
             try
             {
-                Context.Instance.OnAudioInputsAvailable -= HandleOnAudioInputsAvailable;
-                Context.Instance.OnVideoInputsAvailable -= HandleOnVideoInputsAvailable;
+                if (!LocalMediaRunning)
+                {
+                    Context.Instance.OnAudioInputsAvailable -= HandleOnAudioInputsAvailable;
+                    Context.Instance.OnVideoInputsAvailable -= HandleOnVideoInputsAvailable;
+                }
 
                 Context.Instance.CancelRecording();
 
@@ -529,10 +535,9 @@ namespace NORRIRA.iRTC.SDK.Conferencing.WPF
                 {
                     var candidates = result.RelayedCandidates;
 
-                    // Reachability means the test gathered at least one relayed candidate; success
-                    // resolves with null and carries no result object.
+                    // Reachability means the test gathered at least one relayed candidate.
                     if (candidates.Any())
-                        promise.Resolve(null);
+                        promise.Resolve(new StunTurnConnectionResult { Result = true });
                     else
                         promise.Reject(new Exception("Could not connect to: " + server.Host));
                 }).Fail(exception =>

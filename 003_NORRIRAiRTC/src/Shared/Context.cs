@@ -590,7 +590,7 @@ namespace NORRIRA.iRTC.Shared
 
         }
 
-        public async void StopRecording()
+        public void StopRecording()
         {
             try
             {
@@ -599,17 +599,17 @@ namespace NORRIRA.iRTC.Shared
                     return;
                 }
 
-                // The recording toggles and Stop run on the UI thread and are awaited, so the file
-                // checks and the external merge below run after the stop has closed the files, and
-                // off the UI thread, which the merge would otherwise block.
-                await canvasContainer.Dispatcher.InvokeAsync(new Action(() =>
+                // The recording toggles and Stop run on the UI thread, and Invoke returns only after
+                // them, so the file checks and the external merge below read closed files. The merge
+                // runs on the calling thread.
+                canvasContainer.Dispatcher.Invoke(new Action(() =>
                 {
                     _localMedia.ToggleAudioRecording();
                     _localMedia.ToggleVideoRecording();
                     _localMedia.Stop();
                     canvasContainer.Children.Clear();
                     _aecContext?.Destroy();
-                })).Task.ConfigureAwait(false);
+                }));
                 var audioRecordingFile = "audio.mkv";
                 var videoRecordingFile = "video.mkv";
 

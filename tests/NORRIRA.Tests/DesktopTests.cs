@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using NORRIRA.Desktop.WPF;
@@ -74,9 +75,11 @@ namespace NORRIRA.Tests
         }
 
         [Fact]
-        public void SavedCacheHoldsNoTokenAndLogsInAgain()
+        public void SavedCacheHoldsNoTokenNorPlainPasswordAndLogsInAgain()
         {
             Assert.True(ApiFixture.Login());
+            var cacheFile = (string)typeof(NorriraApiSystem).GetProperty("CachePath", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Assert.DoesNotContain(ApiFixture.Password, File.ReadAllText(cacheFile));
 
             _api.LoadCache();
 

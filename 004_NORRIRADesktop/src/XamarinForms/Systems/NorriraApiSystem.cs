@@ -5,6 +5,8 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Security.Cryptography;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using FM.IceLink;
@@ -279,6 +281,10 @@ namespace NORRIRA.Desktop.XamarinForms.Systems
                     var json = File.ReadAllText(CachePath);
                     this.Cache = JsonConvert.DeserializeObject<Cache>(json);
                     wasLoaded = true;
+                    // The password is stored protected for the current user; a cache saved before
+                    // that keeps its plain password until it is saved again.
+                    if (Cache.Password != null)
+                        Cache.Password = Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(Cache.Password), null, DataProtectionScope.CurrentUser));
                 }
             }
             catch (Exception ex)
@@ -300,7 +306,7 @@ namespace NORRIRA.Desktop.XamarinForms.Systems
                 var simplerCache = new Cache
                 {
                     Username = Cache.Username,
-                    Password = Cache.Password,
+                    Password = Cache.Password == null ? null : Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(Cache.Password), null, DataProtectionScope.CurrentUser)),
                     DeviceId = Cache.DeviceId
                 };
 

@@ -119,9 +119,9 @@ namespace NORRIRA.StandIn
                         break;
                     case "POST resident/access_image_url_from_key":
                         var file = (string)_data["images"][(string)payload["ImageId"] ?? ""];
-                        // The URL goes out as a JSON string followed by a line break.
+                        // The URL goes out as a JSON string.
                         Answer(context.Response, HttpStatusCode.OK,
-                            file == null ? "N/A" : JsonConvert.ToString(Url + "images/" + file) + "\n");
+                            file == null ? "N/A" : JsonConvert.ToString(Url + "images/" + file));
                         break;
                     default:
                         Answer(context.Response, HttpStatusCode.NotFound, "{\"message\":\"Not found\"}");

@@ -137,8 +137,8 @@ namespace NORRIRA.Desktop.XamarinForms.Systems
                 return null;
             }
 
-            //remove quotes
-            result = result.Substring(1, result.Length - 3);
+            //the link comes as a JSON string
+            result = JsonConvert.DeserializeObject<string>(result);
 
             EnsureProperlyFormattedHttpUrl(result);
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -139,6 +140,20 @@ namespace NORRIRA.Tests
 
             Assert.Equal(File.ReadAllBytes(Path.Combine(Path.GetDirectoryName(ApiFixture.DataFile), "images", "visitor-1.png")), File.ReadAllBytes(path));
             Assert.Null(await _api.GetVisitorImageAsync("unknown-key"));
+        }
+
+        [Fact]
+        public async Task ApiCallsRunningTogetherEachSendTheirOwnHeaders()
+        {
+            Assert.True(ApiFixture.Login());
+            var tokens = new[] { _api.Token, "not-a-token" };
+
+            var calls = Enumerable.Range(0, 1000).Select(i => Task.Run(() => APIHelper.Get<string>(_fixture.Api.Url + "resident/current",
+                new[] { new KeyValuePair<string, string>("Authorization", "Bearer " + tokens[i % 2]) })));
+            var answers = await Task.WhenAll(calls);
+
+            Assert.All(answers.Where((a, i) => i % 2 == 0), a => Assert.Contains("Ada", a));
+            Assert.All(answers.Where((a, i) => i % 2 == 1), Assert.Null);
         }
     }
 

@@ -36,17 +36,17 @@ namespace NORRIRA.Desktop.XamarinForms
         /// </summary>
         internal static async Task<T> Post<T>(string url, JObject json, IEnumerable<KeyValuePair<string, string>> headers = null)
         {
-            return await CallApi<T>(url, client => client.PostAsync(url, GetRequestContent(json)), headers);
+            return await CallApi<T>(url, () => new HttpRequestMessage(HttpMethod.Post, url) { Content = GetRequestContent(json) }, headers);
         }
 
         internal static async Task<T> Put<T>(string url, JObject json, IEnumerable<KeyValuePair<string, string>> headers = null)
         {
-            return await CallApi<T>(url, client => client.PutAsync(url, GetRequestContent(json)), headers);
+            return await CallApi<T>(url, () => new HttpRequestMessage(HttpMethod.Put, url) { Content = GetRequestContent(json) }, headers);
         }
 
         internal static async Task<T> Get<T>(string url, IEnumerable<KeyValuePair<string, string>> headers = null)
         {
-            return await CallApi<T>(url, client => client.GetAsync(url), headers);
+            return await CallApi<T>(url, () => new HttpRequestMessage(HttpMethod.Get, url), headers);
         }
 
         /// <summary> Makes sure the URL being called is valid before it's called. </summary>
@@ -66,11 +66,11 @@ namespace NORRIRA.Desktop.XamarinForms
         /// <summary> Performs API call. </summary>
         /// <returns>Object of type 'T' if conversion is successful and default otherwise.</returns>
         /// <param name="url">Relative or absolute URL of webpage to contact via API call.</param>
-        /// <param name="function">Function to be executed after preparation of API call.</param>
+        /// <param name="function">Builds the request, which is sent after preparation of API call.</param>
         /// <param name="callerMember">Intended to catch name ofmm the caller of the calling method.
         /// For passing, do not enter a value.</param>
         /// <typeparam name="T">Type of object to be returned.</typeparam>
-        private static async Task<T> CallApi<T>(string url, Func<HttpClient, Task<HttpResponseMessage>> function, IEnumerable<KeyValuePair<string, string>> headers = null, [CallerMemberName] string callerMember = "")
+        private static async Task<T> CallApi<T>(string url, Func<HttpRequestMessage> function, IEnumerable<KeyValuePair<string, string>> headers = null, [CallerMemberName] string callerMember = "")
         {
             // The caller's name becomes the logged verb, so a call from Post logs "POST"; a name
             // ending in Async has that suffix removed.
@@ -83,23 +83,21 @@ namespace NORRIRA.Desktop.XamarinForms
                 // Log what we're doing...
                 LogHelper.Info("Running " + method + " for URL: " + url);
 
-                // Clearing the default headers here means the headers from one call don't carry
-                // into the next, but calls running at the same time share this one header set.
+                // Headers go on this call's own request, so calls running at the same time each
+                // send their own.
                 var client = GetHttpClient();
+                var request = function();
 
                 if (headers != null)
                 {
                     foreach (var pair in headers)
                     {
-                        // Headers are added to the shared client's defaults rather than to a
-                        // single request, so they stay on the client until the next call clears
-                        // them.
-                        client.DefaultRequestHeaders.Add(pair.Key, pair.Value);
+                        request.Headers.Add(pair.Key, pair.Value);
                     }
                 }
 
                 // Retreive api response packet...
-                HttpResponseMessage apiResult = await function(client);
+                HttpResponseMessage apiResult = await client.SendAsync(request);
 
                 // Only 2xx are considered success. Will throw if not successful.
                 apiResult.EnsureSuccessStatusCode();

@@ -103,7 +103,7 @@ namespace NORRIRA.Desktop.XamarinForms
                 await DataFactory.InitializeInstanceAsync();
 
                 // Kiosks are loaded after the data cache is initialised; either one failing drops
-                // into the cleanup below.
+                // into the cleanup below, and the call page is not shown.
                 await NorriraApiSystem.Instance.GetBuildingKiosksAsync();
 
                 RunOnUIThread(() =>
@@ -130,20 +130,19 @@ namespace NORRIRA.Desktop.XamarinForms
                     // Quit app since this is a critical error...
                     System.Windows.Application.Current.Shutdown();
                 });
+                return;
             }
 
-            // This also runs after a failure, since the shutdown queued above has not happened
-            // yet.
             ShowCallPage();
         }
 
-        public void ShowCallPage()
+        public async void ShowCallPage()
         {
             MainPage = new CallPage();
 
-            // Blocks the calling thread for 2 seconds so the call page is shown before the window
-            // hides.
-            System.Threading.Thread.Sleep(2000);
+            // Waits 2 seconds without blocking the UI thread so the call page is shown before the
+            // window hides.
+            await Task.Delay(2000);
 
             MessagingCenter.Send(this, "HideWindow");
         }

@@ -146,8 +146,9 @@ namespace NORRIRA.Desktop.XamarinForms.ViewModels
 
            Systems.CallSystem.Instance.OpenDoor();
 
-           // Runs the countdown off the UI thread so the command returns at once.
-           Task.Run(DoDoorOpenUIAsync);
+           // Queues the countdown on the UI thread so the command returns at once and the bound
+           // properties change on the UI thread.
+           App.RunOnUIThread(() => DoDoorOpenUIAsync());
        });
 
         public Command SendIAmRingingCommand

@@ -196,6 +196,8 @@ namespace NORRIRA.Desktop.XamarinForms.Systems
                 }).Fail((ex) =>
                 {
                     LogHelper.Error("Could not start conference");
+                    UpdateLocalCall(CallState.CallEnded);
+                    EndCall();
                 });
             });
         }
@@ -253,12 +255,14 @@ namespace NORRIRA.Desktop.XamarinForms.Systems
 
         SignalEvent signalEvent;
         /// <summary>
-        /// IsInCall is true only for these states; CallAccepted, CallSetup and the ended or
-        /// declined states count as not in a call.
+        /// IsInCall is true only for these states; the ended or declined states count as not in
+        /// a call.
         /// </summary>
         static readonly CallState[] InCallStates =
         {
             CallState.AcceptedCall,
+            CallState.CallAccepted,
+            CallState.CallSetup,
             CallState.IncomingCall,
             CallState.RingKiosk,
             CallState.RingStarted,
@@ -423,8 +427,8 @@ namespace NORRIRA.Desktop.XamarinForms.Systems
 
             EventHandler callback = (object sender, EventArgs args) =>
             {
-                semi.Release();
                 subscribed = true;
+                semi.Release();
             };
 
             RtcSdk.Instance.OnSuccessfullySubscribedToChannel += callback;
@@ -1052,6 +1056,7 @@ namespace NORRIRA.Desktop.XamarinForms.Systems
 
                 // managed resources
                 {
+                    connectionTimer?.Dispose();
                     CloseChannelSubscriptions();
                     DisconnectRtcSdk();
                 }

@@ -148,7 +148,7 @@ namespace NORRIRA.Desktop.XamarinForms.ViewModels
 
            // Queues the countdown on the UI thread so the command returns at once and the bound
            // properties change on the UI thread.
-           App.RunOnUIThread(() => DoDoorOpenUIAsync());
+           App.RunOnUIThread(async () => await DoDoorOpenUIAsync());
        });
 
         public Command SendIAmRingingCommand

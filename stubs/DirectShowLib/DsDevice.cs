@@ -3,13 +3,17 @@ using System;
 
 namespace DirectShowLib
 {
-    public class DsDevice
+    public class DsDevice : IDisposable
     {
         public string Name { get; }
 
         public static DsDevice[] GetDevicesOfCat(Guid filterCategory)
         {
             return new DsDevice[0];
+        }
+
+        public void Dispose()
+        {
         }
     }
 }

@@ -58,7 +58,10 @@ namespace NORRIRA.Desktop.WPF
 
             var fileName = Path.Combine(GetCreateTemporaryDirectory(), installerAppFileName);
 
-            await new WebClient().DownloadFileTaskAsync(downloadUrl, fileName);
+            using (var client = new WebClient())
+            {
+                await client.DownloadFileTaskAsync(downloadUrl, fileName);
+            }
 
             if (!File.Exists(fileName))
             {

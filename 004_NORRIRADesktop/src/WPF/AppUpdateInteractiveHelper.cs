@@ -30,7 +30,7 @@ namespace NORRIRA.Desktop.WPF
         }
         private static void RunCheckForAppUpdatesAutomaticallyOnUiThread()
         {
-            Dispatch.ExecuteOnUIThread(() => CheckForAppUpdatesAutomaticallyAsync());
+            Dispatch.ExecuteOnUIThread(async () => await CheckForAppUpdatesAutomaticallyAsync());
         }
 
         private static async Task CheckForAppUpdatesAutomaticallyAsync()

@@ -39,6 +39,7 @@ namespace NORRIRA.Desktop.WPF
             foreach (var camera in deviceList)
             {
                 nameList.Add(camera.Name);
+                camera.Dispose();
             };
 
             return nameList.ToArray();
@@ -51,6 +52,7 @@ namespace NORRIRA.Desktop.WPF
             foreach (var mic in deviceList)
             {
                 nameList.Add(mic.Name);
+                mic.Dispose();
             };
 
             return nameList.ToArray();

@@ -118,12 +118,13 @@ namespace NORRIRA.Desktop.XamarinForms
                 try
                 {
                     // A body that can't be parsed leaves result as default(T); the error text
-                    // built below is not logged or thrown.
+                    // built below is logged, not thrown.
                     result = JsonConvert.DeserializeObject<T>(resultContent);
                 }
                 catch (Exception jsonEx)
                 {
                     string errorMessage = string.Format("Could not parse result of API call to type '{0}'\r\nHere's the raw json:\r\n\r\n{1}\r\nInner Exception: {2}", typeof(T).FullName, resultContent, jsonEx);
+                    LogHelper.Error(errorMessage);
                 }
 
                 return result;

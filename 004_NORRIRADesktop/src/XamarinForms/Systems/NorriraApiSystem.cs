@@ -479,7 +479,7 @@ namespace NORRIRA.Desktop.XamarinForms.Systems
             }
             IsBusy = false;
 
-            return null;
+            throw new Exception($"API request failed. Url: {path}");
         }
 
         private string ParseAsJson(string source)

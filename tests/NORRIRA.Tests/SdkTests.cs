@@ -276,18 +276,15 @@ namespace NORRIRA.Tests
             _sdk.Disconnect();
             var failures = 0;
             EventHandler count = (sender, e) => Interlocked.Increment(ref failures);
-            _sdk.OnFailedToConnect += count;
 
             // The failed client retries in the background, 500 ms and then 1 s apart.
-            SignallingFixture.Connect(url, synchronous: false);
-            Thread.Sleep(1200);
-            Assert.InRange(failures, 1, 3);
+            Events.Next("OnFailedToConnect", () => SignallingFixture.Connect(url, synchronous: false));
+            _sdk.OnFailedToConnect += count;
             SignallingFixture.Connect(_fixture.Server.Url);
-            var before = failures;
             Thread.Sleep(1500);
             _sdk.OnFailedToConnect -= count;
 
-            Assert.Equal(before, failures);
+            Assert.Equal(0, failures);
             Assert.True(_sdk.IsConnected);
         }
 

@@ -57,6 +57,16 @@ namespace NORRIRA.Tests
             });
         }
 
+        /// <summary>The URL of a signalling server that has stopped, so a connect to it is refused.</summary>
+        public static string ClosedUrl()
+        {
+            var closed = new SignallingServer(0);
+            closed.Start();
+            var url = closed.Url;
+            closed.Stop();
+            return url;
+        }
+
         public void Dispose()
         {
             RtcSdk.Instance.Disconnect();
@@ -269,10 +279,7 @@ namespace NORRIRA.Tests
         [Fact]
         public void ConnectAgainStopsTheFailedClient()
         {
-            var closed = new SignallingServer(0);
-            closed.Start();
-            var url = closed.Url;
-            closed.Stop();
+            var url = SignallingFixture.ClosedUrl();
             _sdk.Disconnect();
             var failures = 0;
             EventHandler count = (sender, e) => Interlocked.Increment(ref failures);
@@ -323,10 +330,7 @@ namespace NORRIRA.Tests
         [Fact]
         public void FailedConnectRaisesOnFailedToConnect()
         {
-            var closed = new SignallingServer(0);
-            closed.Start();
-            var url = closed.Url;
-            closed.Stop();
+            var url = SignallingFixture.ClosedUrl();
 
             var empty = Events.Next("OnFailedToConnect", () => Assert.ThrowsAny<Exception>(() => SignallingFixture.Connect(""))).Single();
             var refused = Events.Next("OnFailedToConnect", () => SignallingFixture.Connect(url, ConnectRetryMode.None)).Single();

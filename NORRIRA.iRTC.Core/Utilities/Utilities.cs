@@ -166,12 +166,12 @@ namespace NORRIRA.iRTC.Core.Utilities {
 		/// <summary>
 		/// Ending a call needs only the call id and sender; the recipient is not checked.
 		/// </summary>
-		public static ValidationResult ValidateEndCallArgs(EndCallArgs validateCallArgs) {
+		public static ValidationResult ValidateEndCallArgs(EndCallArgs endCallArgs) {
 			try {
-				if (validateCallArgs == null) return new ValidationResult { Result = false, Description = "End CallArgs is null" };
-				if (string.IsNullOrEmpty(validateCallArgs.CallId)) return new ValidationResult { Result = false, Description = "Call Id is null or empty" };
-				if (validateCallArgs.FromChannel == null) return new ValidationResult { Result = false, Description = "Sender is null" };
-				if (string.IsNullOrEmpty(validateCallArgs.FromChannel.Id)) return new ValidationResult { Result = false, Description = "Sender Id is null or empty" };
+				if (endCallArgs == null) return new ValidationResult { Result = false, Description = "End CallArgs is null" };
+				if (string.IsNullOrEmpty(endCallArgs.CallId)) return new ValidationResult { Result = false, Description = "Call Id is null or empty" };
+				if (endCallArgs.FromChannel == null) return new ValidationResult { Result = false, Description = "Sender is null" };
+				if (string.IsNullOrEmpty(endCallArgs.FromChannel.Id)) return new ValidationResult { Result = false, Description = "Sender Id is null or empty" };
 				return new ValidationResult { Result = true, Description = "End CallArgs successfully validated" };
 			}
 			catch (Exception ex) {
@@ -256,14 +256,14 @@ namespace NORRIRA.iRTC.Core.Utilities {
 		/// <summary>
 		/// Requires both channel ids and a set timestamp.
 		/// </summary>
-		public static ValidationResult ValidateDoorStatusNotificationArgs(DoorStatusArgs doorStatusRequestArgs) {
+		public static ValidationResult ValidateDoorStatusNotificationArgs(DoorStatusArgs doorStatusArgs) {
 			try {
-				if (doorStatusRequestArgs == null) return new ValidationResult { Result = false, Description = "Door Status Notification Args is null" };
-				if (doorStatusRequestArgs.FromChannel == null) return new ValidationResult { Result = false, Description = "Sender is null" };
-				if (string.IsNullOrEmpty(doorStatusRequestArgs.FromChannel.Id)) return new ValidationResult { Result = false, Description = "Sender Id is null or empty" };
-				if (doorStatusRequestArgs.ToChannel == null) return new ValidationResult { Result = false, Description = "Recipient Channel is null or empty" };
-				if (string.IsNullOrEmpty(doorStatusRequestArgs.ToChannel.Id)) return new ValidationResult { Result = false, Description = "Recipient Id is null or empty" };
-				if (doorStatusRequestArgs.DateTime == DateTime.MinValue) return new ValidationResult { Result = false, Description = "Missing DateTime Stamp" };
+				if (doorStatusArgs == null) return new ValidationResult { Result = false, Description = "Door Status Notification Args is null" };
+				if (doorStatusArgs.FromChannel == null) return new ValidationResult { Result = false, Description = "Sender is null" };
+				if (string.IsNullOrEmpty(doorStatusArgs.FromChannel.Id)) return new ValidationResult { Result = false, Description = "Sender Id is null or empty" };
+				if (doorStatusArgs.ToChannel == null) return new ValidationResult { Result = false, Description = "Recipient Channel is null or empty" };
+				if (string.IsNullOrEmpty(doorStatusArgs.ToChannel.Id)) return new ValidationResult { Result = false, Description = "Recipient Id is null or empty" };
+				if (doorStatusArgs.DateTime == DateTime.MinValue) return new ValidationResult { Result = false, Description = "Missing DateTime Stamp" };
 				return new ValidationResult { Result = true, Description = "Door Status Notification Args successfully validated" };
 			}
 			catch (Exception ex) {
@@ -382,9 +382,6 @@ namespace NORRIRA.iRTC.Core.Utilities {
 			}
 		}
 
-
-
-
 		/// <summary>
 		/// Returns an empty string for null input. Each subscribed channel goes on its own
 		/// tab-indented line, and a null SubscribedChannels list throws; the constructor sets it to
@@ -427,9 +424,9 @@ namespace NORRIRA.iRTC.Core.Utilities {
 						message.AppendLine(string.Format("\t\tType: {0}", conn.Type));
 						if (conn.SubscribedChannels != null) {
 							message.AppendLine("\t\tSubscribed Channels:");
-							foreach (var subscibedChannel in conn.SubscribedChannels) {
-								if (subscibedChannel == null) continue;
-								message.AppendLine("\t\t\t" + subscibedChannel);
+							foreach (var subscribedChannel in conn.SubscribedChannels) {
+								if (subscribedChannel == null) continue;
+								message.AppendLine("\t\t\t" + subscribedChannel);
 							}
 						}
 						else message.AppendLine("\t\tSubscribed Channels: None");
@@ -441,12 +438,5 @@ namespace NORRIRA.iRTC.Core.Utilities {
 				throw new Exception(ex.Message, ex);
 			}
 		}
-
-
-
-
-
-
-
 	}
 }

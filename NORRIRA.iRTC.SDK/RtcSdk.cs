@@ -17,7 +17,7 @@ namespace NORRIRA.iRTC.SDK
 {
     public class RtcSdk
     {
-        private static RtcSdk _context;
+        private static RtcSdk _instance;
         private Publisher _publisher;
         private Client _websyncClient;
         private static string _websyncServerUrl;
@@ -28,7 +28,7 @@ namespace NORRIRA.iRTC.SDK
         /// One shared instance is created on first access, and the constructor is private. The URL,
         /// session, user and subscription fields are static, so they are shared by every caller.
         /// </summary>
-        public static RtcSdk Instance => _context ?? (_context = new RtcSdk());
+        public static RtcSdk Instance => _instance ?? (_instance = new RtcSdk());
 
         #region Events
         public event EventHandler OnConnecting;
@@ -216,11 +216,10 @@ namespace NORRIRA.iRTC.SDK
                 // When nobody subscribes to the event, the signal is silently dropped.
                 if (handler == null) return;
 
-                var evt = handler;
                 // Null CallId, Description and MetaData are replaced with empty strings so
                 // handlers never see null in those three fields. The channel fields are passed
                 // through unchanged and may be null.
-                evt.Invoke(this, new SignalEvent
+                handler.Invoke(this, new SignalEvent
                 {
                     CallId = signal.CallId ?? "",
                     Description = signal.Description ?? "",
@@ -474,7 +473,6 @@ namespace NORRIRA.iRTC.SDK
                 if (_websyncClient == null) throw new Exception("Could not subscribe to Channel, WebSyncClient is null");
                 if (channel == null) throw new Exception("Could not subscribe to Channel, No channel specified");
 
-                var newChannel = channel.Id;
                 // The channel path is used as the subscription name, and the whole Channel object
                 // is sent as subscription meta JSON.
                 var subscribeArgs = new SubscribeArgs(channel.ChannelPath())
@@ -494,7 +492,7 @@ namespace NORRIRA.iRTC.SDK
                     },
                     OnFailure = e =>
                     {
-                        var msg = "Failed to subscribe to channel: " + e.ErrorMessage; ;
+                        var msg = "Failed to subscribe to channel: " + e.ErrorMessage;
                         OnFailedToSubscribeToChannel?.Invoke(this, new SignalEvent
                         {
                             Description = msg,
@@ -538,7 +536,7 @@ namespace NORRIRA.iRTC.SDK
                                 //create signal
                                 var pongJson = JsonConvert.SerializeObject(sig);
                                 //publish it...
-                                var pubReq = _publisher.Publish(new Publication
+                                _publisher.Publish(new Publication
                                 {
                                     Channel = "/",
                                     MetaJson = pongJson
@@ -586,7 +584,7 @@ namespace NORRIRA.iRTC.SDK
                     },
                     OnFailure = (e) =>
                     {
-                        var msg = "Failed to unsubscribe from channel: " + channel; ;
+                        var msg = "Failed to unsubscribe from channel: " + channel;
                         OnFailedToUnSubscribeToChannel?.Invoke(this, new SignalEvent
                         {
                             Description = msg,
@@ -716,7 +714,6 @@ namespace NORRIRA.iRTC.SDK
                 var callId = acceptCallArgs.CallId;
                 var fromChannel = acceptCallArgs.FromChannel;
                 var toChannel = acceptCallArgs.ToChannel;
-                var deviceId = acceptCallArgs.DeviceId;
 
                 //Prepare signal...
                 var signal = new Signal
@@ -830,19 +827,18 @@ namespace NORRIRA.iRTC.SDK
                 var validation = Utilities.ValidateEndCallArgs(endCallArgs);
                 if (!validation.Result) throw new Exception("Could not process EndCall, Reason: " + validation.Description);
 
-                Publication publishResponse = null;
                 //EndCallArgs
                 var callId = endCallArgs.CallId;
                 // Any of the three channels may be null here. The description uses
                 // null-conditional calls, so a missing channel shows up as an empty segment
                 // instead of throwing.
-                var fromChannel = endCallArgs.FromChannel ?? null;
-                var toChannel = endCallArgs.ToChannel ?? null;
-                var conferenceChannel = endCallArgs.ConferenceChannel ?? null;
+                var fromChannel = endCallArgs.FromChannel;
+                var toChannel = endCallArgs.ToChannel;
+                var conferenceChannel = endCallArgs.ConferenceChannel;
 
                 // The reason is appended only when one is given. An empty reason leaves the
                 // description ending in ". ".
-                var resaon = string.IsNullOrEmpty(endCallArgs.Reason) ? "" : "Reason: " + endCallArgs.Reason;
+                var reason = string.IsNullOrEmpty(endCallArgs.Reason) ? "" : "Reason: " + endCallArgs.Reason;
 
                 //Prepare signal...
                 var signal = new Signal
@@ -854,13 +850,13 @@ namespace NORRIRA.iRTC.SDK
                     ConferenceChannel = conferenceChannel,
                     Description =
                         fromChannel?.ChannelPath() + " Ending Call From: " + toChannel?.ChannelPath() + ", Call Id: " +
-                        callId + ". " + resaon
+                        callId + ". " + reason
                 };
 
                 var signalJson = JsonConvert.SerializeObject(signal);
 
                 //## Publish ##
-                publishResponse = _publisher.Publish(new Publication
+                var publishResponse = _publisher.Publish(new Publication
                 {
                     Channel = "/",
                     MetaJson = signalJson
@@ -963,7 +959,6 @@ namespace NORRIRA.iRTC.SDK
 
                 var fromChannel = proximityNotificationArgs.FromChannel;
                 var toChannel = proximityNotificationArgs.ToChannel;
-                var dateTime = proximityNotificationArgs.DateTime;
 
                 //signal notification
                 var signal = new Signal
@@ -1019,7 +1014,6 @@ namespace NORRIRA.iRTC.SDK
                 //OpenDoorNotificationArgs
                 var fromChannel = openDoorNotificationArgs.FromChannel;
                 var toChannel = openDoorNotificationArgs.ToChannel;
-                var dateTime = openDoorNotificationArgs.DateTime;
 
                 //signal notification
                 var signal = new Signal
@@ -1075,7 +1069,6 @@ namespace NORRIRA.iRTC.SDK
                 //RebootDeviceNotificationArgs
                 var fromChannel = rebootDeviceNotificationArgs.FromChannel;
                 var toChannel = rebootDeviceNotificationArgs.ToChannel;
-                var dateTime = rebootDeviceNotificationArgs.DateTime;
 
                 //signal notification
                 var signal = new Signal
@@ -1131,7 +1124,6 @@ namespace NORRIRA.iRTC.SDK
                 //DoorStatusArgs
                 var fromChannel = doorStatusArgs.FromChannel;
                 var toChannel = doorStatusArgs.ToChannel;
-                var dateTime = doorStatusArgs.DateTime;
 
                 //signal notification
                 var signal = new Signal
@@ -1187,7 +1179,6 @@ namespace NORRIRA.iRTC.SDK
                 //DoorStatusArgs
                 var fromChannel = doorStatusArgs.FromChannel;
                 var toChannel = doorStatusArgs.ToChannel;
-                var dateTime = doorStatusArgs.DateTime;
 
                 //signal notification
                 var signal = new Signal
@@ -1247,7 +1238,6 @@ namespace NORRIRA.iRTC.SDK
                 //VideoMuteArgs...
                 var fromChannel = videoMuteArgs.FromChannel;
                 var toChannel = videoMuteArgs.ToChannel;
-                var sendVideo = videoMuteArgs.SendVideo;
 
                 //signal notification
                 var signal = new Signal
@@ -1476,7 +1466,7 @@ namespace NORRIRA.iRTC.SDK
                 var validation = Utilities.ValidateDeviceRingingArgs(deviceRingingArgs);
                 if (!validation.Result) throw new Exception("Failed to send IAmRinging notification, Reason: " + validation.Description);
 
-                //IAmRingingArgs
+                //DeviceRingingArgs
                 var deviceChannel = deviceRingingArgs.DeviceChannel;
                 var kioskChannel = deviceRingingArgs.KioskChannel;
 
@@ -1532,7 +1522,7 @@ namespace NORRIRA.iRTC.SDK
                 var validation = Utilities.ValidateApplicationStatusRequestArgs(applicationStatusRequestArgs);
                 if (!validation.Result) throw new Exception("Failed to Application Status, Reason: " + validation.Description);
 
-                //ApplcationStatusReuestArgs
+                //ApplicationStatusRequestArgs
                 var fromChannel = applicationStatusRequestArgs.FromChannel;
                 var applicationId = applicationStatusRequestArgs.ApplicationId;
 

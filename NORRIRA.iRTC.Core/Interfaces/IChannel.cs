@@ -6,7 +6,7 @@ namespace NORRIRA.iRTC.Core.Interfaces
         string Name { get; set; }
         string Prefix { get; set; }
         /// <summary>
-        /// Returns a path string, presumably built from the channel's members.
+        /// Returns the channel's path, built from its members.
         /// </summary>
         string ChannelPath();
     }

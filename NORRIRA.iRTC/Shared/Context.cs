@@ -63,7 +63,6 @@ namespace NORRIRA.iRTC.Shared
                 {
                     process.WaitForExit();
 
-                    var mkvMergeExitCode = process.ExitCode;
                     process.Dispose();
 
                     return new RecordingFile
@@ -98,7 +97,6 @@ namespace NORRIRA.iRTC.Shared
                 if (process != null)
                 {
                     process.WaitForExit();
-                    var mkvMergeExitCode = process.ExitCode;
                     process.Dispose();
 
                     return new RecordingFile
@@ -206,7 +204,7 @@ namespace NORRIRA.iRTC.Shared
                     return mediaStarted.Task.AsPromise().Then<FM.IceLink.LocalMedia>(resultTask => resultTask.Result);
                 });
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 throw;
             }
@@ -322,8 +320,7 @@ namespace NORRIRA.iRTC.Shared
                                     };
                                     connection.OnStateChange += (c) =>
                                     {
-                                        var connectionState = c.State;
-                                        switch (connectionState)
+                                        switch (c.State)
                                         {
                                             case ConnectionState.Connected:
                                                 OnPeerJoined?.Invoke(this, JsonConvert.SerializeObject(peerInfo));
@@ -492,8 +489,8 @@ namespace NORRIRA.iRTC.Shared
         {
             // The remote view is added only when none exists for this id, so repeated show
             // requests do not duplicate it.
-            var containerViewId = _layoutManager?.GetRemoteView(media.Id);
-            if (containerViewId == null)
+            var remoteView = _layoutManager?.GetRemoteView(media.Id);
+            if (remoteView == null)
                 _layoutManager?.AddRemoteView(media.Id, media.View);
         }
 

@@ -43,7 +43,7 @@ namespace NORRIRA.iRTC.Shared
         /// </summary>
         /// <param name="inputFormat">The input format.</param>
         protected override AudioSink CreateAudioRecorder(AudioFormat inputFormat)
-            => new FM.IceLink.Matroska.AudioSink($"{Id}-remote-audio-{((MediaFormat<AudioFormat>)inputFormat).Name.ToLower()}.mkv");
+            => new FM.IceLink.Matroska.AudioSink($"{Id}-remote-audio-{inputFormat.Name.ToLower()}.mkv");
 
         /// <summary>
         /// Creates an audio sink.
@@ -92,7 +92,7 @@ namespace NORRIRA.iRTC.Shared
         /// <param name="inputFormat">The input format.</param>
         protected override VideoSink CreateVideoRecorder(VideoFormat inputFormat)
             => new FM.IceLink.Matroska.VideoSink(
-                $"{Id}-remote-video-{((MediaFormat<VideoFormat>)inputFormat).Name.ToLower()}.mkv");
+                $"{Id}-remote-video-{inputFormat.Name.ToLower()}.mkv");
 
         /// <summary>
         /// Creates a VP8 decoder.

@@ -18,7 +18,7 @@ namespace NORRIRA.iRTC.Shared
         /// </summary>
         private VideoConfig _videoConfig;
         private readonly BaseAecContextWithAudioSource aecContext;
-        private Func<VideoConfig, VideoSource> _videoSource;
+        private Func<VideoConfig, VideoSource> _videoSourceFactory;
 
         /// <summary>
         /// The video source factory is optional; when null, an AForge camera source is built from
@@ -31,13 +31,13 @@ namespace NORRIRA.iRTC.Shared
         {
             this.aecContext = aecContext;
             _videoConfig = videoConfig;
-            _videoSource = videoSourceFactory ?? (conf => new CameraSource(conf));
+            _videoSourceFactory = videoSourceFactory ?? (conf => new CameraSource(conf));
             // Runs last so the fields above are already set when the base pipeline calls the
             // creator overrides.
             Initialize();
         }
 
-        protected override VideoSource CreateVideoSource() => _videoSource.Invoke(_videoConfig);
+        protected override VideoSource CreateVideoSource() => _videoSourceFactory.Invoke(_videoConfig);
 
         protected override ViewSink<System.Windows.Controls.Image> CreateViewSink()
         {

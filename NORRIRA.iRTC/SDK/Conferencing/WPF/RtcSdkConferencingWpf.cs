@@ -24,7 +24,7 @@ namespace NORRIRA.iRTC.SDK.Conferencing.WPF
         /// <summary>
         /// Lazily created singleton, and creation is not guarded by a lock.
         /// </summary>
-        private static RtcSdkConferencingWpf _context;
+        private static RtcSdkConferencingWpf _instance;
 
         #region Events
 
@@ -163,7 +163,7 @@ namespace NORRIRA.iRTC.SDK.Conferencing.WPF
         /// <summary>
         /// References an instance of this class for use.
         /// </summary>
-        public static RtcSdkConferencingWpf Instance { get => _context ?? (_context = new RtcSdkConferencingWpf()); }
+        public static RtcSdkConferencingWpf Instance { get => _instance ?? (_instance = new RtcSdkConferencingWpf()); }
 
         #endregion
         #region Private Methods

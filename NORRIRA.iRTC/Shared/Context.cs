@@ -38,8 +38,8 @@ namespace NORRIRA.iRTC.Shared
         Canvas canvasContainer;
         private Func<VideoConfig, VideoSource> _overrideVideoSource;
         private BaseAecContextWithAudioSource _aecContext;
-        public static Context Instance => _context ?? (_context = new Context());
-        private static Context _context;
+        public static Context Instance => _instance ?? (_instance = new Context());
+        private static Context _instance;
         public bool DisableDmo { get; set; }
 
         private Context()

@@ -16,13 +16,13 @@ namespace NORRIRA.Desktop.WPF
     {
         private const string appGuid = "e7315343-7d3a-44e4-9559-f41c0034ae9f";
         private const string HockeyAppIdentifier = "YOUR_HOCKEYAPP_APP_ID";
-        private Mutex _appRunningMutext;
+        private Mutex _appRunningMutex;
 
         public App()
         {
             SetupHockeyApp();
             SetupLogging();
-            SetupExcetpionHandling();
+            SetupExceptionHandling();
             EnsureSingleInstanceOfApp();
             SetupAppUpdater();
         }
@@ -32,7 +32,7 @@ namespace NORRIRA.Desktop.WPF
             Task.Run(() => AppUpdateInteractiveHelper.SetupAsync(false));
         }
 
-        private void SetupExcetpionHandling()
+        private void SetupExceptionHandling()
         {
             ExceptionHelper.Setup(this);
         }
@@ -46,10 +46,10 @@ namespace NORRIRA.Desktop.WPF
 
         private void EnsureSingleInstanceOfApp()
         {
-            _appRunningMutext = new Mutex(false, appGuid);
+            _appRunningMutex = new Mutex(false, appGuid);
 
             //Allow a second instance only while the app is restarting itself
-            if (!global::NORRIRA.Desktop.WPF.Properties.Settings.Default.IsRestarting && !_appRunningMutext.WaitOne(0, false))
+            if (!global::NORRIRA.Desktop.WPF.Properties.Settings.Default.IsRestarting && !_appRunningMutex.WaitOne(0, false))
             {
                 MessageBox.Show("NORRIRA Desktop App is already running.");
                 Application.Current.Shutdown();

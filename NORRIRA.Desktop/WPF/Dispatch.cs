@@ -135,9 +135,9 @@ namespace NORRIRA.Desktop.WPF
                         }
                         catch (Exception ex)
                         {
-                            DispatchUnhandledExceptionEventArgs eE = new DispatchUnhandledExceptionEventArgs(ex);
-                            UnhandledException?.Invoke(null, eE);
-                            if (!eE.Handled) throw;
+                            DispatchUnhandledExceptionEventArgs unhandledEventArgs = new DispatchUnhandledExceptionEventArgs(ex);
+                            UnhandledException?.Invoke(null, unhandledEventArgs);
+                            if (!unhandledEventArgs.Handled) throw;
                         }
                         if (e.Cancel) break;
 

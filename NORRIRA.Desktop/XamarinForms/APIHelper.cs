@@ -23,7 +23,7 @@ namespace NORRIRA.Desktop.XamarinForms
         /// </summary>
         private static HttpClient Client { get; set; }
 
-        /// <summary> Basic constructor for a string content object ftorom a JSON object with predefined
+        /// <summary> Basic constructor for a string content object from a JSON object with predefined
         /// values for encoding and content type. </summary>
         /// <param name="json">The JSON object to be contained by the request content.</param>
         /// <returns>A content object that can be sent as an http request.</returns>
@@ -67,7 +67,7 @@ namespace NORRIRA.Desktop.XamarinForms
         /// <returns>Object of type 'T' if conversion is successful and default otherwise.</returns>
         /// <param name="url">Relative or absolute URL of webpage to contact via API call.</param>
         /// <param name="function">Builds the request, which is sent after preparation of API call.</param>
-        /// <param name="callerMember">Intended to catch name ofmm the caller of the calling method.
+        /// <param name="callerMember">Intended to catch name of the caller of the calling method.
         /// For passing, do not enter a value.</param>
         /// <typeparam name="T">Type of object to be returned.</typeparam>
         private static async Task<T> CallApi<T>(string url, Func<HttpRequestMessage> function, IEnumerable<KeyValuePair<string, string>> headers = null, [CallerMemberName] string callerMember = "")

@@ -111,7 +111,7 @@ namespace NORRIRA.Desktop.XamarinForms.Models
 
 
 
-    #region Firecore
+    #region Frozen Mountain
 
     public class IceServerModel
     {

@@ -175,8 +175,7 @@ namespace NORRIRA.Desktop.XamarinForms.Systems
                     StartConference(localMediaMuted);
                 }).Fail((ex) =>
                 {
-                    string message = "Could not start local media";
-                    LogHelper.Error(ex, message);
+                    LogHelper.Error(ex, "Could not start local media");
                     UpdateLocalCall(CallState.CallEnded);
                     EndCall();
                 });
@@ -989,11 +988,11 @@ namespace NORRIRA.Desktop.XamarinForms.Systems
                             try
                             {
                                 LogHelper.Info("Getting Visitor Image: " + imageId);
-                                var settings = await NorriraApiSystem.Instance.GetVisitorImageAsync(imageId);
-                                if (settings != null)
+                                var imagePath = await NorriraApiSystem.Instance.GetVisitorImageAsync(imageId);
+                                if (imagePath != null)
                                 {
-                                    LogHelper.Info("Visitor Image: " + settings);
-                                    App.Instance.BroadcastVisitorImage(settings);
+                                    LogHelper.Info("Visitor Image: " + imagePath);
+                                    App.Instance.BroadcastVisitorImage(imagePath);
                                 }
                             }
                             catch (Exception ex)
@@ -1095,7 +1094,6 @@ namespace NORRIRA.Desktop.XamarinForms.Systems
                 CallId = localCall.CallId,
                 OnSuccess = se =>
                 {
-                    var description = se.Description;
                     LogHelper.Info("SendIAmRinging succeeded");
                 },
                 OnFailure = se =>

@@ -9,7 +9,6 @@ using NORRIRA.Desktop.WPF;
 using NORRIRA.Desktop.XamarinForms.Models;
 using Newtonsoft.Json;
 using RestSharp;
-using NORRIRA.Desktop.XamarinForms.Models;
 
 namespace NORRIRA.Desktop.XamarinForms.Systems
 {
@@ -20,7 +19,7 @@ namespace NORRIRA.Desktop.XamarinForms.Systems
         public DataCache Data { get; private set; } = new DataCache();
         private readonly TimeSpan refreshDataMinimumTimespan = TimeSpan.FromMinutes(1);
         private bool waitingToRefresh = false;
-        private bool intialized;
+        private bool initialized;
         private static bool _instanceInitialized;
         private double TimerIntervalInMilliseconds { get; set; }
 
@@ -29,7 +28,7 @@ namespace NORRIRA.Desktop.XamarinForms.Systems
 		public void ResetInitialized()
         {
             _instanceInitialized = false;
-            intialized = false;
+            initialized = false;
         }
 
 		/// <summary>
@@ -62,13 +61,13 @@ namespace NORRIRA.Desktop.XamarinForms.Systems
 
 		private async Task InitializeAsync()
 		{
-			if (intialized)
+			if (initialized)
 			{
 				return;
 			}
 			LogHelper.Info("Refreshing data at application startup.");
 
-			intialized = true;
+			initialized = true;
 
 			await RefreshAllDataAsync();
 

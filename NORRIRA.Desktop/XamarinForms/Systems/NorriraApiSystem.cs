@@ -12,8 +12,6 @@ using System.Threading.Tasks;
 using FM.IceLink;
 using NORRIRA.Desktop.XamarinForms;
 using NORRIRA.Desktop.XamarinForms.Models;
-using NORRIRA.Desktop.XamarinForms.Models;
-using NORRIRA.Desktop.XamarinForms.Models;
 using NORRIRA.Desktop.XamarinForms.ViewModels;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -175,7 +173,6 @@ namespace NORRIRA.Desktop.XamarinForms.Systems
                     versionCode = Environment.MachineName
                 };
 
-                var json = JsonConvert.SerializeObject(payload);
                 var response = await RequestAsync("resident/device", Method.POST, payload, null, null).ConfigureAwait(true);
                 return response.IsSuccessful;
             }
@@ -194,8 +191,7 @@ namespace NORRIRA.Desktop.XamarinForms.Systems
 
         public async Task<bool> UnregisterDeviceAsync()
         {
-            var result = await RegisterDeviceAsync(string.Empty).ConfigureAwait(true);
-            return result;
+            return await RegisterDeviceAsync(string.Empty).ConfigureAwait(true);
         }
         #endregion
 
@@ -249,7 +245,7 @@ namespace NORRIRA.Desktop.XamarinForms.Systems
                 var envString = System.Configuration.ConfigurationManager.AppSettings["EnvironmentString"];
                 envString = envString.Equals("PROD", StringComparison.InvariantCultureIgnoreCase) ? "" : $"-{envString}";
                 
-                return Path.Combine(appDataPath, "NORRIRA Systems", $"NORRIRA Desktop App{envString}", "mvidesktop.json");
+                return Path.Combine(appDataPath, "NORRIRA Systems", $"NORRIRA Desktop App{envString}", Vars.CacheFileName);
             }
         }
 
